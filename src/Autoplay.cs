@@ -74,7 +74,7 @@ public class Autoplay : MonoBehaviour, BackButton.IOnButtonClick
             VideoPlayerController.MODE mode =
                 preferredRepresentation.display_format.ToLower() == "linear" ?
                 VideoPlayerController.MODE.LINEAR :
-                VideoPlayerController.MODE.IMMERSIVE;
+                VideoPlayerController.MODE.VR_360;
 
             VideoSceneController.SetVideoData(DownloadManager.instance.getCurrentStoryId(), v.id, mode);
             AnalyticsHelper.VideoView(v.id, v.title, preferredRepresentation.display_format);

@@ -730,8 +730,8 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
         panel.GetComponent<ContentPanelController>().setContentType(
             v.getPreferredRepresentation().display_format == "linear"
-                ? ContentPanelController.ContentType.LINEAR
-                : ContentPanelController.ContentType.VR);
+                ? ContentPanelController.ContentType.VIDEO
+                : ContentPanelController.ContentType.VIDEO360);
         details.SetActive(false);
 
 
@@ -767,8 +767,8 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
         panel.GetComponent<ContentPanelController>().setContentType(
             i.display_format == "linear"
-                ? ContentPanelController.ContentType.LINEAR
-                : ContentPanelController.ContentType.VR);
+                ? ContentPanelController.ContentType.IMAGE
+                : ContentPanelController.ContentType.IMAGE360);
         details.SetActive(false);
 
         yield return StartCoroutine(
@@ -865,7 +865,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         // The display format is compared case-insensitively here.
         VideoPlayerController.MODE mode = r.display_format.ToLower() == "linear"
             ? VideoPlayerController.MODE.LINEAR
-            : VideoPlayerController.MODE.VR;
+            : VideoPlayerController.MODE.VR_360;
         VideoSceneController.SetVideoData(storyId, v.id, mode);
         AnalyticsHelper.VideoView(v.id, v.title, r.display_format);
         OpenScene("VideoScene");

@@ -180,7 +180,7 @@ public class PlayNextButton : MonoBehaviour {
 			DownloadManager.instance.setIds(DownloadManager.instance.getCurrentStoryId(), v.id);
 
 			// Any display format other than "linear", compared without case, plays as nonlinear.
-			VideoPlayerController.MODE mode = (preferredRep.display_format.ToLower() == "linear") ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.NONLINEAR;
+			VideoPlayerController.MODE mode = (preferredRep.display_format.ToLower() == "linear") ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
 
 			VideoSceneController.SetVideoData(DownloadManager.instance.getCurrentStoryId(), v.id, mode);
 

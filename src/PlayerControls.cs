@@ -63,7 +63,7 @@ public class PlayerControls : MonoBehaviour
 
         // In 2D mode a tap anywhere except a UI-layer (5) collider toggles playback, and the fade
         // timer restarts on every tap.
-        if (VideoPlayerController._PlaybackMode == VideoPlayerController.MODE.VIDEO_2D)
+        if (VideoPlayerController._PlaybackMode == VideoPlayerController.MODE.LINEAR)
         {//frenar el video
             VideoPlayerController.instance.resetFadeTimer(); //resetear el timer
             

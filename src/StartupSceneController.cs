@@ -131,7 +131,7 @@ public class StartupSceneController : BaseSceneController
         if (Helpers.hasInternet() || DownloadManager.instance.isContentDownloaded(v.id))
         {
             Firebase.Representation rep = v.getPreferredRepresentation();
-            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == "linear" ? VideoPlayerController.MODE.PROJECTION_360 : VideoPlayerController.MODE.MESH_180;
+            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == "linear" ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
             VideoSceneController.SetVideoData(null, v.id, PlaybackMode);
             AnalyticsHelper.VideoView(v.id, v.title, rep.display_format);
             UnityEngine.SceneManagement.SceneManager.LoadScene("VideoScene");

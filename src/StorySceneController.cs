@@ -108,7 +108,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
 
         // This comparison is case-sensitive, unlike the lowercased one in OpenVideo.
-        panel.GetComponent<ContentPanelController>().setContentType(v.getPreferredRepresentation().display_format == "linear" ? ContentPanelController.ContentType.VIDEO_2D : ContentPanelController.ContentType.VIDEO_3D);
+        panel.GetComponent<ContentPanelController>().setContentType(v.getPreferredRepresentation().display_format == "linear" ? ContentPanelController.ContentType.VIDEO : ContentPanelController.ContentType.VIDEO360);
         details.SetActive(false);
 
         // Reading renderer.material gives each panel its own material instance, so thumbnails do
@@ -148,7 +148,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         panel.transform.GetChild(0).GetComponent<EventTrigger>().triggers.Add(entry);
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
 
-        panel.GetComponent<ContentPanelController>().setContentType(i.display_format == "linear" ? ContentPanelController.ContentType.IMAGE_2D : ContentPanelController.ContentType.IMAGE_3D);
+        panel.GetComponent<ContentPanelController>().setContentType(i.display_format == "linear" ? ContentPanelController.ContentType.IMAGE : ContentPanelController.ContentType.IMAGE360);
         details.SetActive(false);
 
         yield return StartCoroutine(ImageManager.instance.loadImage(i.getThumbnail(), new MaterialTarget(panel.transform.GetChild(0).GetComponent<MeshRenderer>().material)));
@@ -221,7 +221,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         {
             DownloadManager.instance.setIds(StorySceneController._StoryId, v.id);
             Firebase.Representation rep = v.getPreferredRepresentation();
-            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == "linear" ? VideoPlayerController.MODE.PROJECTION_360 : VideoPlayerController.MODE.MESH_180;
+            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == "linear" ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
             VideoSceneController.SetVideoData(StorySceneController._StoryId, v.id, PlaybackMode);
             AnalyticsHelper.VideoView(v.id, v.title, rep.display_format);
             SetNextContentVisualizer(v.id);

@@ -1,0 +1,66 @@
+// Stand-ins for the headset SDK: OVRPlatformMenu (the host's back press calls OnShortPress),
+// OVRScreenFade, OVRTouchpad (the host's swipes and taps), OVRInput (a controller unless the host
+// runs with gaze only), OVRTrackedRemote, OVRManager and the sample's OVRPointerVisualizer.
+using System;
+using StandIn;
+using UnityEngine;
+
+public class OVRPlatformMenu : MonoBehaviour
+{
+    /// <summary>Returns true when the app keeps the press; false opens the system's quit dialog.</summary>
+    public Func<bool> OnShortPress;
+}
+
+public class OVRScreenFade : MonoBehaviour
+{
+    public float currentAlpha = 1f;
+    public void FadeIn() { LeanTween.value(gameObject, currentAlpha, 0f, 1f).setOnUpdate(v => currentAlpha = v); }
+    public void FadeOut() { LeanTween.value(gameObject, currentAlpha, 1f, 1f).setOnUpdate(v => currentAlpha = v); }
+}
+
+public static class OVRTouchpad
+{
+    public enum TouchEvent { SingleTap, Left, Right, Up, Down }
+    public class TouchArgs : EventArgs
+    {
+        public TouchEvent TouchType;
+    }
+
+    public static event EventHandler TouchHandler;
+
+    public static void Create() { }
+
+    /// <summary>Not the SDK's: the host's touchpad gesture.</summary>
+    public static void Raise(TouchEvent type) { TouchHandler?.Invoke(null, new TouchArgs { TouchType = type }); }
+
+    /// <summary>Not the SDK's: drops every handler, for a new run of the host.</summary>
+    public static void Reset() { TouchHandler = null; }
+}
+
+public static class OVRInput
+{
+    public enum Controller { None = 0, LTrackedRemote = 0x01000000, RTrackedRemote = 0x02000000, Touchpad = 0x08000000 }
+
+    /// <summary>Not the SDK's: what the host has connected (None for gaze only).</summary>
+    public static Controller connected = Controller.RTrackedRemote;
+
+    public static Controller GetActiveController() { return connected; }
+}
+
+public class OVRTrackedRemote : MonoBehaviour { }
+
+public static class OVRManager
+{
+    public static int cpuLevel = 2;
+}
+
+namespace ControllerSelection
+{
+    public class OVRPointerVisualizer : MonoBehaviour
+    {
+        public OVRInput.Controller activeController = OVRInput.Controller.None;
+        public GameObject gazePointer;
+
+        void Update() { activeController = OVRInput.GetActiveController(); }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class FeedTests
+    {
+        const string Feed = @"{
+            ""collections"": [
+                {""id"": ""c1"", ""title"": ""One"", ""content"": [
+                    {""id"": ""v2"", ""type"": ""VIDEO"", ""order"": 2},
+                    {""id"": ""g0"", ""type"": ""GALLERY"", ""order"": 0},
+                    {""id"": ""i1"", ""type"": ""IMAGE"", ""order"": 1}]},
+                {""id"": ""c2"", ""title"": ""Two"", ""content"": [
+                    {""id"": ""v9"", ""type"": ""VIDEO"", ""order"": 1},
+                    {""id"": ""v8"", ""type"": ""VIDEO"", ""order"": 0}]}],
+            ""galleries"": [], ""images"": [], ""videos"": [],
+            ""live_collections"": [{""id"": ""c2"", ""order"": 1}, {""id"": ""c1"", ""order"": 0}],
+            ""configuration"": {""autoplay"": {""duration"": ""10"", ""start_time"": ""12""}}
+        }";
+
+        [Fact]
+        public void ConstructContentListOrdersEachCollectionsContent()
+        {
+            var manager = new GameObject("Firebase Manager").AddComponent<FirebaseManager>();
+            manager.constructContentList(Feed);
+
+            Assert.Equal(new[] { "g0", "i1", "v2" }, manager.getCollection("c1").content.Select(c => c.id));
+            Assert.Equal(new[] { "v8", "v9" }, manager.getCollection("c2").content.Select(c => c.id));
+            Assert.Equal("12", manager.contentList.configuration.autoplay.start_time);
+        }
+    }
+}
