@@ -18,6 +18,9 @@ namespace Player
             Engine.RegisterScene("PrivacyPolicyScene", PrivacyPolicyScene);
             Engine.RegisterScene("HomeScene", HomeScene);
             Engine.RegisterScene("OculusEntitlementError", OculusEntitlementError);
+            Engine.RegisterScene("StoryScene", StoryScene);
+            Engine.RegisterScene("GalleryScene", GalleryScene);
+            Engine.RegisterScene("VideoScene", VideoScene);
         }
 
         // ------------------------------------------------------------------ building blocks
@@ -207,6 +210,54 @@ namespace Player
             On(link.gameObject, EventTriggerType.PointerEnter, () => home.highlightPrivacyPolicyLink(link));
             On(link.gameObject, EventTriggerType.PointerExit, () => home.unHighlightPrivacyPolicyLink(link));
             Text("copyright", null, "");
+        }
+
+        // ------------------------------------------------------------------ panels of the content scenes
+
+        /// <summary>The download, cancel and delete buttons with the delete confirmation.</summary>
+        static ContentManagement ContentManagementPanel(Transform parent)
+        {
+            var go = Obj("ContentManagement", parent);
+            var cm = go.AddComponent<ContentManagement>();
+            cm.downloadButton = Button("DownloadButton", go.transform, "Download").gameObject;
+            cm.deleteButton = Button("DeleteButton", go.transform, "Delete").gameObject;
+            cm.cancelButton = Button("CancelButton", go.transform, "Cancel").gameObject;
+            cm.progressText = Text("ProgressText", go.transform, "");
+            cm.deleteConfirmation = Obj("DeleteConfirmation", go.transform);
+            Text("Question", cm.deleteConfirmation.transform, "Delete this download?");
+            var yes = Button("DeleteYesButton", cm.deleteConfirmation.transform, "Yes").gameObject;
+            var no = Button("DeleteNoButton", cm.deleteConfirmation.transform, "No").gameObject;
+            foreach (var b in new[] { cm.downloadButton, cm.deleteButton, cm.cancelButton })
+            {
+                On(b, EventTriggerType.PointerEnter, () => cm.selectButton());
+                On(b, EventTriggerType.PointerExit, () => cm.unSelectButton());
+            }
+            On(cm.downloadButton, EventTriggerType.PointerClick, () => cm.downloadContent());
+            On(cm.deleteButton, EventTriggerType.PointerClick, () => cm.showConfirmDeleteState());
+            On(cm.cancelButton, EventTriggerType.PointerClick, () => cm.cancelDownload());
+            On(yes, EventTriggerType.PointerEnter, () => cm.selectDeleteYes());
+            On(yes, EventTriggerType.PointerExit, () => cm.unSelectDeleteYes());
+            On(yes, EventTriggerType.PointerClick, () => cm.deleteDownload());
+            On(no, EventTriggerType.PointerEnter, () => cm.selectDeleteNo());
+            On(no, EventTriggerType.PointerExit, () => cm.unSelectDeleteNo());
+            On(no, EventTriggerType.PointerClick, () => cm.showDownloadedState());
+            return cm;
+        }
+
+        /// <summary>The play-next button: a hover area with the label, the next title and a background.</summary>
+        static PlayNextButton PlayNext(Transform parent)
+        {
+            var go = Obj("PlayNextButton", parent);
+            var pn = go.AddComponent<PlayNextButton>();
+            var area = Quad("Button", go.transform).gameObject;
+            pn.playNextText = Text("PlayNextText", go.transform, "Play next").gameObject;
+            pn.nextContentTitleText = Text("NextContentTitle", go.transform, "").gameObject;
+            pn.nextContentTitleText.transform.localScale = new Vector3(0.1f, 0.1f, 1);
+            pn.bg = Quad("bg", go.transform).gameObject;
+            On(area, EventTriggerType.PointerEnter, () => pn.hoverStart());
+            On(area, EventTriggerType.PointerExit, () => pn.hoverEnd());
+            On(area, EventTriggerType.PointerClick, () => pn.clicked());
+            return pn;
         }
 
         // ------------------------------------------------------------------ prefabs

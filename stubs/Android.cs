@@ -35,7 +35,8 @@ namespace UnityEngine
 
         protected static object Invoke(Type type, object target, string method, object[] args)
         {
-            args = args.Select(Unwrap).ToArray();
+            // A lone null argument arrives as a null params array, as it does in Unity.
+            args = (args ?? new object[1]).Select(Unwrap).ToArray();
             var m = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
                 .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
             if (m == null) throw new AndroidJavaException("java.lang.NoSuchMethodError: " + method);
