@@ -72,14 +72,18 @@ namespace Player
         public static void Execute(string line)
         {
             string[] a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            string arg = a.Length > 1 ? a[1] : null;
+            // Names may hold spaces, so an argument is the rest of the line.
+            string arg = a.Length > 1 ? line.Substring(a[0].Length).Trim() : null;
             switch (a[0])
             {
                 case "wait": Engine.Run(Float(arg)); break;
                 case "click":
-                    Vector3? point = a.Length >= 5 ? new Vector3(Float(a[2]), Float(a[3]), Float(a[4])) : (Vector3?)null;
-                    if (point.HasValue)
+                    Vector3? point = null;
+                    float x, y, z;
+                    if (a.Length >= 5 && Try(a[a.Length - 3], out x) && Try(a[a.Length - 2], out y) && Try(a[a.Length - 1], out z))
                     {
+                        point = new Vector3(x, y, z);
+                        arg = string.Join(" ", a.Skip(1).Take(a.Length - 4));
                         var vis = UnityEngine.Object.FindObjectOfType<OVRPointerVisualizer>();
                         if (vis) vis.transform.GetChild(0).position = point.Value;
                     }
@@ -121,6 +125,7 @@ namespace Player
         }
 
         static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+        static bool Try(string s, out float f) { return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f); }
 
         static void Pointer(string path, EventTriggerType type, Vector3? point)
         {

@@ -49,6 +49,18 @@ public class ShortcutHelper : MonoBehaviour {
 
     internal void registerShortcut(KeyCode shortcut, Action action, string help)
     {
+        storedShortcuts[shortcut] = new Shortcut(action, help);
+    }
+
+    private void Update()
+    {
+        foreach (var item in new List<KeyValuePair<KeyCode, Shortcut>>(storedShortcuts))
+        {
+            if (Input.GetKeyDown(item.Key))
+            {
+                item.Value.action();
+            }
+        }
     }
 
     private void printHelp()
@@ -59,6 +71,7 @@ public class ShortcutHelper : MonoBehaviour {
             // Key name padded to 25 characters, then a tab and the help text.
             message += (string.Format("\n    {0, -25}\t{1}", item.Key.ToString(), item.Value.help));
         }
+        print("Keyboard shortcuts:" + message);
 
     }
 }
