@@ -225,6 +225,8 @@ namespace Player
             }
             var raw = go.GetComponent<UnityEngine.UI.RawImage>();
             if (raw != null && raw.texture != null) parts.Add("tex=" + raw.texture.name);
+            var audio = go.GetComponent<AudioSource>();
+            if (audio != null) parts.Add((audio.isPlaying ? "playing" : "stopped") + " volume=" + audio.volume.ToString("0.##", CultureInfo.InvariantCulture));
             var img = go.GetComponent<UnityEngine.UI.Image>();
             if (img != null) parts.Add("fill=" + img.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
             var b = go.GetComponents<Behaviour>().FirstOrDefault(c => !c.enabled);

@@ -130,6 +130,7 @@ namespace Player
             var controller = Obj("StartupSceneController").AddComponent<StartupSceneController>();
             var spinner = Obj("SpinnerCanvas", null, new Vector3(0, 0, 3));
             controller.spinner = spinner.AddComponent<Canvas>();
+            spinner.AddComponent<CanvasInput>();
             Quad("Spinner", spinner.transform).gameObject.AddComponent<Spin>();
 
             var sfx = Obj("SfxPlayer").AddComponent<SfxPlayer>();
@@ -156,6 +157,9 @@ namespace Player
             var pp = go.AddComponent<PrivacyPolicySceneController>();
 
             pp.privacyPolicyMain = Obj("PrivacyPolicyMain", go.transform, new Vector3(0, 0, 3));
+            var spinIn = pp.privacyPolicyMain.AddComponent<Swipe_Rotation_Script>();
+            spinIn.StartAngle = 90;
+            spinIn.Show_Delay = 10;
             Text("Title", pp.privacyPolicyMain.transform, "Privacy Notice");
             Text("Body", pp.privacyPolicyMain.transform, "We record how the app is used to improve it.\nAccept to continue.");
             pp.acceptButton = Tab("AcceptButton", pp.privacyPolicyMain.transform, "Accept");
