@@ -256,6 +256,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
             }
         }
         ContentTitle = gallery.title;
+        FindObjectOfType<GalleryPager>().SetupIndicators(images.Count, this);
         yield return StartCoroutine(OpenImage(0));
     }   
 
@@ -329,6 +330,10 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         // updated before loading, so navigation during the load is based on the new index.
         Firebase.Image image = images[index];
         curIndex = index;
+        if (_GalleryId != null)
+        {
+            FindObjectOfType<GalleryPager>().setCurrentIndex(index);
+        }
 
         // Any format other than mono, sbs or tb, matched case-insensitively, is shown as a flat
         // panel. A null display_format throws here.

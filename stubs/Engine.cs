@@ -405,6 +405,7 @@ namespace StandIn
                         if (!go.destroyed && go.transform.parent == null && go.transform.root.gameObject.scene != DontDestroyScene) DestroyNow(go);
                     scenes.Clear();
                     LevelLoadTime = GameTime;
+                    RenderSettings.skybox = null; // the lighting settings (skybox) come with the scene loaded alone
                 }
                 var slot = new SceneSlot { name = name };
                 scenes.Add(slot);
