@@ -179,6 +179,12 @@ public class Autoplay : MonoBehaviour, BackButton.IOnButtonClick
     public void getNextVideo()
     {
         Firebase.Collection c = FirebaseManager.instance.getCollection(VideoPlayerController._StoryId);
+        // A video opened without a story (deep link, Downloads) has no next video.
+        if (c == null)
+        {
+            next = null;
+            return;
+        }
         // If the current video is not found, nextIndex stays -1 and the search starts at the first
         // item.
         int nextIndex = -1;

@@ -239,12 +239,13 @@ public class VideoPlayerController : MonoBehaviour {
 
         if (show)
         {
+            // Recorded before Pause, so a video that was playing resumes when the connection is back.
+            resumeVideoOnConnectionRestored = IsPlaying();
             Pause();
 
             // The buffering canvas stays up while the message is shown; the READY state will not
             // hide it then.
             bufferingCanvas.gameObject.SetActive(true);
-            resumeVideoOnConnectionRestored = IsPlaying();
 
             PlayerControls.instance.rotateObjects();
         }

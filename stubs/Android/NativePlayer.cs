@@ -2,7 +2,8 @@
 // (com.twobigears.exoexample.NativePlayer). It plays no pixels and no sound: it reads the
 // duration and frame size from the media it is given (a DASH manifest's mediaPresentationDuration
 // and first video Representation; an MP4's mvhd and first visual tkhd), advances the position
-// with game time while playing (a stream only while the network is up) and calls back the
+// with game time while playing (a stream only while the network is up; it reports buffering when
+// the network goes and ready when it is back) and calls back the
 // "VideoPlayerController" object: onPlayerStateChanged ("2" buffering, "3" ready, "4" ended),
 // onVideoSizeChanged("WxH") and onRenderedFirstFrame.
 using System;
@@ -24,7 +25,7 @@ namespace StandIn.Android
         readonly List<KeyValuePair<string, string>> outbox = new List<KeyValuePair<string, string>>();
         string audioFormat, codec, path;
         IntPtr surface;
-        bool streaming, preparing, ready, playing, ended;
+        bool streaming, preparing, ready, playing, ended, stalled;
         float prepareLeft;
         double position;
         long duration;
@@ -43,7 +44,7 @@ namespace StandIn.Android
             this.path = path;
             streaming = path.StartsWith("http://") || path.StartsWith("https://");
             position = 0; duration = 0; width = height = 0;
-            ready = ended = preparing = false;
+            ready = ended = preparing = stalled = false;
             try
             {
                 if (streaming)
@@ -116,6 +117,12 @@ namespace StandIn.Android
                 Send("onPlayerStateChanged", "3");
                 Send("onVideoSizeChanged", width + "x" + height);
                 Send("onRenderedFirstFrame", "");
+            }
+            else if (ready && !ended && stalled == online)
+            {
+                // A stream stalls without network (buffering) and is ready again when it is back.
+                stalled = !online;
+                Send("onPlayerStateChanged", stalled ? "2" : "3");
             }
             else if (ready && playing && !ended && online)
             {
