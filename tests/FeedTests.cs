@@ -30,5 +30,23 @@ namespace Tests
             Assert.Equal(new[] { "v8", "v9" }, manager.getCollection("c2").content.Select(c => c.id));
             Assert.Equal("12", manager.contentList.configuration.autoplay.start_time);
         }
+
+        [Fact]
+        public void OrderingKeepsTheFirstOfEachOrderFromZeroUpAndTypesAreLookedUpVideosFirst()
+        {
+            var manager = new GameObject("Firebase Manager").AddComponent<FirebaseManager>();
+            Assert.Equal(new[] { "b", "c" }, manager.constructOrderedCollectionContent(
+                @"[{""id"":""a"",""order"":3},{""id"":""b"",""order"":1},{""id"":""c"",""order"":2}]").Select(c => c.id));
+            Assert.Equal(new[] { "x", "z" }, manager.constructOrderedCollectionContent(
+                @"[{""id"":""x"",""order"":0},{""id"":""y"",""order"":0},{""id"":""z"",""order"":1}]").Select(c => c.id));
+
+            manager.constructContentList(Feed.Replace(@"""galleries"": [], ""images"": [], ""videos"": []",
+                @"""galleries"": [{""id"": ""g0""}, {""id"": ""both""}], ""images"": [{""id"": ""i1""}, {""id"": ""both""}], ""videos"": [{""id"": ""v2""}]"));
+            Assert.Equal("VIDEO", manager.getContentType("v2"));
+            Assert.Equal("IMAGE", manager.getContentType("i1"));
+            Assert.Equal("GALLERY", manager.getContentType("g0"));
+            Assert.Equal("IMAGE", manager.getContentType("both"));
+            Assert.Null(manager.getContentType("nothing"));
+        }
     }
 }

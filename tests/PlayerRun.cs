@@ -11,7 +11,10 @@ namespace Tests
     public sealed class PlayerRun
     {
         public readonly string Data;
-        public string Output = "";
+        StringWriter log = new StringWriter();
+
+        /// <summary>All that the current launch has printed.</summary>
+        public string Output { get { return log.ToString(); } }
 
         public PlayerRun(string data = null)
         {
@@ -21,25 +24,18 @@ namespace Tests
         /// <summary>Launches the app, behind the store check when entitled, and runs the commands.</summary>
         public string Launch(string commands, bool entitled = true, bool offline = false, string deeplink = null, bool gaze = false)
         {
-            var output = new StringWriter();
-            Engine.Out = output;
+            Engine.Out = log = new StringWriter();
             Player.Host.Launch(Data, offline, deeplink, gaze);
             if (entitled) Oculus.Platform.StoreStandIn.GrantForTest();
-            Player.Host.RunCommands(new StringReader(commands.Replace(';', '\n')));
-            Engine.Out = Console.Out;
-            Output = output.ToString();
-            return Output;
+            return Then(commands);
         }
 
-        /// <summary>Commands on the run already launched; returns what they printed.</summary>
+        /// <summary>Commands on the run already launched; returns what was printed since the last call.</summary>
         public string Then(string commands)
         {
-            var output = new StringWriter();
-            Engine.Out = output;
+            int from = log.GetStringBuilder().Length;
             Player.Host.RunCommands(new StringReader(commands.Replace(';', '\n')));
-            Engine.Out = Console.Out;
-            Output += output.ToString();
-            return output.ToString();
+            return log.ToString().Substring(from);
         }
 
         public static string Tree(string path = null) { return Player.Host.Tree(path); }

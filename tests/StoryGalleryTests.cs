@@ -54,6 +54,19 @@ namespace Tests
             Assert.Equal("Bracket Fungus", Title);
         }
 
+        [Fact]
+        public void TheNextContentIndexFollowsTheStoryOrderAndEndsAtTheLastItem()
+        {
+            new PlayerRun().Launch(ToHome + ";click " + Harbour + "Explore;wait 4");
+            Story.SetNextContentVisualizer("vid-harbour-nets");
+            Assert.Equal((1, 2), (StorySceneController.CurrentContentIndex, StorySceneController.NextContentIndex));
+            Story.SetNextContentVisualizer("img-harbour-pano");
+            Assert.Equal((1, -1), (StorySceneController.CurrentContentIndex, StorySceneController.NextContentIndex));
+            Story.SetNextContentVisualizer("vid-harbour-dawn");
+            Story.SetNextContentVisualizer("unknown");
+            Assert.Equal((0, -1), (StorySceneController.CurrentContentIndex, StorySceneController.NextContentIndex));
+        }
+
         static string CurrentDot()
         {
             var pager = GameObject.Find("GalleryPager").transform;
