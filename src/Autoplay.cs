@@ -105,7 +105,8 @@ public class Autoplay : MonoBehaviour, BackButton.IOnButtonClick
         timeLeft /= 1000.0f;
         // countdownRunning is set only in the else branch, so the countdown can start only after
         // playback has been outside the window at least once.
-        if (timeLeft < triggerTime && triggerEnabled)
+        // Without a next video (autoplay switched off) the countdown never starts.
+        if (timeLeft < triggerTime && triggerEnabled && next != null)
         {
             int intTimeLeft = Mathf.CeilToInt(timeLeft);
 
