@@ -83,8 +83,6 @@ namespace UnityEngine
             object v = p != null ? p.GetValue(null) : type.GetField(field, BindingFlags.Public | BindingFlags.Static).GetValue(null);
             return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(v) : (T)v;
         }
-
-        public void CallStatic(string method, params object[] args) { Invoke(type, null, method, args); }
     }
 
     public class AndroidJavaException : Exception

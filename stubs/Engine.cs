@@ -286,8 +286,6 @@ namespace StandIn
             catch (TargetInvocationException ex) { LogException(ex.InnerException); return null; }
         }
 
-        internal static void SendMessage(MonoBehaviour b, string name, object arg) { Call(b, name, arg); }
-
         internal static void LogException(Exception ex)
         {
             Log(ex.GetType().Name + ": " + ex.Message + " " + (ex.StackTrace ?? "").Split('\n').FirstOrDefault()?.Trim());

@@ -20,7 +20,7 @@ public class OVRScreenFade : MonoBehaviour
 
 public static class OVRTouchpad
 {
-    public enum TouchEvent { SingleTap, Left, Right, Up, Down }
+    public enum TouchEvent { SingleTap, Left, Right }
     public class TouchArgs : EventArgs
     {
         public TouchEvent TouchType;
@@ -39,7 +39,7 @@ public static class OVRTouchpad
 
 public static class OVRInput
 {
-    public enum Controller { None = 0, LTrackedRemote = 0x01000000, RTrackedRemote = 0x02000000, Touchpad = 0x08000000 }
+    public enum Controller { None = 0, RTrackedRemote = 0x02000000 }
 
     /// <summary>Not the SDK's: what the host has connected (None for gaze only).</summary>
     public static Controller connected = Controller.RTrackedRemote;

@@ -31,6 +31,7 @@ namespace Tests
             run.Launch(ToHome);
             run.Launch("wait 1.5");
             var spinner = GameObject.Find("SpinnerCanvas/Spinner").transform;
+            Assert.Same(Camera.main, spinner.parent.GetComponent<Canvas>().worldCamera);   // CanvasInput
             Assert.Equal((360 - Time.timeSinceLevelLoad * 180 % 360) % 360, spinner.localEulerAngles.z, 1);
         }
 

@@ -58,7 +58,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 
         internal bool awoken, started;
     }
@@ -71,7 +70,6 @@ namespace UnityEngine
             get { return _enabled; }
             set { _enabled = value; }
         }
-        public bool isActiveAndEnabled { get { return _enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -79,7 +77,6 @@ namespace UnityEngine
         public static void print(object message) { Debug.Log(message); }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
         public void Invoke(string method, float time) { Engine.Invoke(this, method, time); }
         public void CancelInvoke(string method) { Engine.CancelInvoke(this, method); }
@@ -184,9 +181,7 @@ namespace UnityEngine
         public void SendMessage(string method, object value)
         {
             foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && !mb.destroyed) Engine.SendMessage(mb, method, value);
+                if (c is MonoBehaviour mb && !mb.destroyed) Engine.Call(mb, method, value);
         }
     }
-
-    public class ScriptableObject : Object { }
 }

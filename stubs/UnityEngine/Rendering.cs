@@ -83,8 +83,8 @@ namespace UnityEngine
 
     public static class GL
     {
-        public static int lastPluginEvent;
-        public static void IssuePluginEvent(int eventId) { lastPluginEvent = eventId; }
+        /// <summary>There is no render thread: the plug-in's events have nothing to do.</summary>
+        public static void IssuePluginEvent(int eventId) { }
     }
 
     public enum TextureFormat
