@@ -2,13 +2,13 @@ using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 
 namespace Tests
 {
     /// <summary>J21: the scene components that run in every scene.</summary>
     public class ComponentTests
     {
-        const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
 
         [Fact]
         public void SingletonsStayOneAcrossScenesAndGazeReplacesTheControllers()

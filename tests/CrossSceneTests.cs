@@ -4,14 +4,13 @@ using System.Text.RegularExpressions;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 
 namespace Tests
 {
     /// <summary>J17, J19, J20, J22: deep links, analytics, sounds and music, the back button.</summary>
     public class CrossSceneTests
     {
-        const string Accept = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
-        const string City = "Story Panel Parent/StoryPanel(Clone)#6/Panel/";
 
         [Theory]
         [InlineData("vid-rehearsal", "VideoScene")]
@@ -20,7 +19,7 @@ namespace Tests
         public void ADeepLinkOpensItsContentAloneAndTheFirstBackGoesHomeThroughStartup(string id, string scene)
         {
             var run = new PlayerRun();
-            string output = run.Launch(Accept, deeplink: id);
+            string output = run.Launch(ToHome, deeplink: id);
             Assert.Contains("scene: " + scene + " loaded", output);
             Assert.DoesNotContain("HomeScene", output);
             Assert.Null(Object.FindObjectOfType<ContentManagement>());
@@ -37,7 +36,7 @@ namespace Tests
         public void EveryEventOfAWalkReachesAnalyticsWithItsParameters()
         {
             var run = new PlayerRun();
-            string output = run.Launch(Accept + ";click " + City + "Explore;wait 4;click ContentPanel(Clone)#3/Panel;wait 3;click ImageRight;wait 1;back;wait 3");
+            string output = run.Launch(ToHome + ";click " + City + "Explore;wait 4;click ContentPanel(Clone)#3/Panel;wait 3;click ImageRight;wait 1;back;wait 3");
             foreach (string line in new[] {
                 "analytics: screen_visit {screen_name=main_menu}",
                 "analytics: StorySelected {story_id=story}",
@@ -59,7 +58,7 @@ namespace Tests
         public void ButtonsSoundAndActAfterTheTapAndMusicFadesOutForVideo()
         {
             var run = new PlayerRun();
-            run.Launch(Accept);
+            run.Launch(ToHome);
             var music = SfxPlayer.instance.bgm;
             Assert.True(music.isPlaying);
             Assert.Equal(0.6f, music.volume, 2);

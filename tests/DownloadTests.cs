@@ -5,13 +5,13 @@ using StandIn;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 
 namespace Tests
 {
     /// <summary>J13, J14: downloads from the content scenes and the Downloads tab.</summary>
     public class DownloadTests
     {
-        const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
         const string Harbour = "click Story Panel Parent/StoryPanel(Clone)#2/Panel/Explore;wait 4";
         const string CM = "ContentManagement/";
         const string VideoCM = "VideoPlayerController/MenuUI/ContentManagement/";

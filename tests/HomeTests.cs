@@ -3,13 +3,13 @@ using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 
 namespace Tests
 {
     /// <summary>J5, J15, J16: the home screen's carousel, settings and keyboard shortcuts.</summary>
     public class HomeTests
     {
-        const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
 
         static HomeSceneController Home { get { return Object.FindObjectOfType<HomeSceneController>(); } }
         static float Yaw { get { return GameObject.Find("Story Panel Parent").transform.eulerAngles.y; } }

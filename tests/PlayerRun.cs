@@ -10,6 +10,13 @@ namespace Tests
     /// <summary>Runs the player as its users do, commands in and printed lines out.</summary>
     public sealed class PlayerRun
     {
+        /// <summary>A first launch: the notice accepted, then home.</summary>
+        public const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
+        public const string Music = "Story Panel Parent/StoryPanel(Clone)#1/Panel/";
+        public const string Harbour = "Story Panel Parent/StoryPanel(Clone)#2/Panel/";
+        public const string Forest = "Story Panel Parent/StoryPanel(Clone)#4/Panel/";
+        public const string City = "Story Panel Parent/StoryPanel(Clone)#6/Panel/";
+
         public readonly string Data;
         StringWriter log = new StringWriter();
 

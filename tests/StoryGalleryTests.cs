@@ -4,16 +4,13 @@ using StandIn;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 
 namespace Tests
 {
     /// <summary>J6-J9, J18: story screens, the gallery, single images and the image caches.</summary>
     public class StoryGalleryTests
     {
-        const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
-        const string Harbour = "Story Panel Parent/StoryPanel(Clone)#2/Panel/";
-        const string Forest = "Story Panel Parent/StoryPanel(Clone)#4/Panel/";
-        const string City = "Story Panel Parent/StoryPanel(Clone)#6/Panel/";
 
         static string Title { get { return GameObject.Find("Title").GetComponentInChildren<TMP_Text>().text; } }
         static StorySceneController Story { get { return Object.FindObjectOfType<StorySceneController>(); } }

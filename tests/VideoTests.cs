@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 using Object = UnityEngine.Object;
 
 namespace Tests
@@ -14,11 +15,6 @@ namespace Tests
     /// <summary>J10-J12 and J16's P key: the video player, autoplay and play next.</summary>
     public class VideoTests
     {
-        const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
-        const string Music = "Story Panel Parent/StoryPanel(Clone)#1/Panel/";
-        const string Harbour = "Story Panel Parent/StoryPanel(Clone)#2/Panel/";
-        const string Forest = "Story Panel Parent/StoryPanel(Clone)#4/Panel/";
-        const string City = "Story Panel Parent/StoryPanel(Clone)#6/Panel/";
         const string Controls = "VideoPlayerController/PlayerControls/ControlsCanvas/";
         const string Next = "VideoPlayerController/MenuUI/PlayNextButton/";
         const string Play = ";click " + Controls + "PlayButton";
