@@ -138,7 +138,6 @@ namespace StandIn
         /// <summary>Builds objects as a scene file or prefab does: fields first, then Awake.</summary>
         internal static GameObject Build(Func<GameObject> build, string name)
         {
-            int from = pendingAwake.Count;
             buildDepth++;
             GameObject root;
             try { root = build(); }
@@ -325,7 +324,8 @@ namespace StandIn
             foreach (var r in routines) if (ReferenceEquals(r.owner, owner)) r.done = true;
         }
 
-        internal static void StopCoroutinesInTree(GameObject go)
+        /// <summary>Coroutines stop when their object is deactivated.</summary>
+        internal static void StopInactiveCoroutines()
         {
             foreach (var r in routines)
                 if (!r.done && !r.owner.gameObject.activeInHierarchy) r.done = true;

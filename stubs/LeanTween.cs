@@ -30,11 +30,10 @@ public class LTDescr
 public static class LeanTween
 {
     static readonly List<LTDescr> tweens = new List<LTDescr>();
-    static bool hooked;
 
     static LTDescr Add(LTDescr d)
     {
-        if (!hooked || !Engine.tickers.Contains(Tick)) { Engine.tickers.Add(Tick); hooked = true; }
+        if (!Engine.tickers.Contains(Tick)) Engine.tickers.Add(Tick);
         tweens.Add(d);
         return d;
     }
@@ -79,5 +78,5 @@ public static class LeanTween
     }
 
     /// <summary>Not LeanTween's: drops every tween, for a new run of the host.</summary>
-    public static void Reset() { tweens.Clear(); hooked = false; }
+    public static void Reset() { tweens.Clear(); }
 }

@@ -119,7 +119,7 @@ namespace UnityEngine
             if (_active == value) return;
             _active = value;
             if (value && activeInHierarchy) Engine.WakeTree(this);
-            if (!value) Engine.StopCoroutinesInTree(this);
+            if (!value) Engine.StopInactiveCoroutines();
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
