@@ -270,7 +270,10 @@ namespace Player
         {
             var root = Obj("StoryPanel");
             var panel = Obj("Panel", root.transform);
-            panel.AddComponent<MeshRenderer>().sharedMaterial = new Material("StoryPanel");
+            var material = new Material("StoryPanel");
+            // A shown panel starts fully visible, as the scene's material holds it.
+            material.SetFloat("_FullFade", 1);
+            panel.AddComponent<MeshRenderer>().sharedMaterial = material;
             var spc = panel.AddComponent<StoryPanelController>();
             spc.launchOptionsUi = Obj("LaunchOptions", panel.transform);
             Text("ExploreLabel", spc.launchOptionsUi.transform, "Explore");

@@ -907,7 +907,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     /// </summary>
     public void LoadStoryScene(string story)
     {
-        AnalyticsHelper.StorySelected("story");
+        AnalyticsHelper.StorySelected(story);
         if (Helpers.hasInternet())
         {
             StorySceneController.SetStoryId(story);

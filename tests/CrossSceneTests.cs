@@ -39,7 +39,7 @@ namespace Tests
             string output = run.Launch(ToHome + ";click " + City + "Explore;wait 4;click ContentPanel(Clone)#3/Panel;wait 3;click ImageRight;wait 1;back;wait 3");
             foreach (string line in new[] {
                 "analytics: screen_visit {screen_name=main_menu}",
-                "analytics: StorySelected {story_id=story}",
+                "analytics: StorySelected {story_id=col-city}",
                 "analytics: screen_visit {screen_name=story}",
                 "analytics: ContentSelected {content_id=gal-city-lights, content_title=City Lights, story_id=col-city, story_title=City After Dark}",
                 "analytics: screen_visit {screen_name=gallery}",

@@ -72,9 +72,10 @@ namespace Tests
         public void WifiOnlyOnMobileDataWaitsForWifiThenResumes()
         {
             var run = new PlayerRun();
-            run.Launch(ToHome + ";click TabContainer/center;wait 1;click DownloadOnlyOnWifiCanvas/Checkbox;click TabContainer/left;wait 1;network data;"
+            string output = run.Launch(ToHome + ";network data;click TabContainer/center;wait 1;click DownloadOnlyOnWifiCanvas/Checkbox;click TabContainer/left;wait 1;"
                 + Harbour + ";click ContentPanel(Clone)#1/Panel;wait 4;tap;wait 0.5;click " + VideoCM + "DownloadButton;wait 2");
-            Assert.Equal(Wifi, Text(VideoCM + "ProgressText"));
+            Assert.Contains("downloader: paused", output);   // ticked without Wi-Fi: the app pauses the queue
+            Assert.Equal("Queued...", Text(VideoCM + "ProgressText"));
             Assert.False(Directory.Exists(Folder(run, "vid-harbour-dawn")));
 
             run.Then("network wifi;wait 0.3");

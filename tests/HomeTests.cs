@@ -15,6 +15,7 @@ namespace Tests
         static float Yaw { get { return GameObject.Find("Story Panel Parent").transform.eulerAngles.y; } }
         static StoryPanelController Panel(int order) { return Home.storyPanels.Select(p => p.GetComponentInChildren<StoryPanelController>()).First(s => s.order == order); }
         static string PathOf(int order) { return "Story Panel Parent/StoryPanel(Clone)#" + (Home.storyPanels.IndexOf(Panel(order).transform.parent.gameObject) + 1) + "/Panel"; }
+        static float Fade(int order) { return Panel(order).GetComponent<MeshRenderer>().material.GetFloat("_FullFade"); }
         static float Delta(float a, float b) { return (a - b + 540) % 360 - 180; }
 
         [Fact]
@@ -25,8 +26,12 @@ namespace Tests
             float start = Yaw, step = Helpers.angleBetweenPanels;
             Assert.Equal(step * 1.5f, start, 2);   // 8 panels: half of the three beyond five
 
-            run.Then("swipe left;wait 2");
+            run.Then("swipe left;wait 0.6");
+            for (int order = 0; order < 2; order++) Assert.InRange(Fade(order), 0.01f, 0.99f);   // leaving: fading out
+            for (int order = 2; order < 6; order++) Assert.Equal(1f, Fade(order));              // staying in view
+            run.Then("wait 1.4");
             Assert.Equal(-3 * step, Delta(Yaw, start), 2);   // min(5, 8 - 2 - 3) panels
+            for (int order = 0; order < 8; order++) Assert.Equal(order < 2 ? 0f : 1f, Fade(order));
             run.Then("swipe left;wait 2");
             Assert.Equal(-3 * step, Delta(Yaw, start), 2);
             run.Then("swipe right;wait 2");
@@ -42,7 +47,7 @@ namespace Tests
             run.Launch(ToHome);
             float start = Yaw;
             Assert.False(Panel(6).exploreArea.gameObject.activeSelf);
-            Assert.Equal(0f, Panel(6).GetComponent<MeshRenderer>().material.GetFloat("_FullFade"));
+            Assert.Equal(0f, Fade(6));
 
             run.Then("enter " + PathOf(5) + "/Explore;wait 2");
             Assert.Equal(-3 * Helpers.angleBetweenPanels, Delta(Yaw, start), 2);
@@ -51,7 +56,7 @@ namespace Tests
                 bool near = order >= 2;
                 Assert.Equal(near, Panel(order).exploreArea.gameObject.activeSelf);
                 Assert.Equal(near, Panel(order).quickLaunchArea.gameObject.activeSelf);
-                Assert.Equal(near ? 1f : 0f, Panel(order).GetComponent<MeshRenderer>().material.GetFloat("_FullFade"));
+                Assert.Equal(near ? 1f : 0f, Fade(order));
             }
         }
 

@@ -177,6 +177,9 @@ namespace StandIn.Android
                 announced = true;
                 networkChanged = false;
                 Send("onNetworkStateChanged", Network.Wifi + ";" + Network.Data);
+                // The app pauses the queue when Wi-Fi-only is set without Wi-Fi and counts on the
+                // downloader to go on when Wi-Fi returns.
+                if (paused && wifiOnly && Network.Wifi) { paused = false; Engine.Log("downloader: resumed on Wi-Fi"); }
             }
             if (current != null) Work(current);
             var messages = outbox.ToList();
