@@ -18,8 +18,6 @@ namespace Player
 {
     public static class Host
     {
-        public const string FeedHost = "https://content-feed.example/v2/";
-
         /// <summary>Starts a new run of the app, as a launch of the build does.</summary>
         public static void Launch(string dataDir, bool offline = false, string deeplink = null, bool gaze = false)
         {
@@ -28,7 +26,7 @@ namespace Player
 
             Application.persistentDataPath = Path.Combine(Path.GetFullPath(dataDir), "files");
             Directory.CreateDirectory(Application.persistentDataPath);
-            WWW.Mount(FeedHost, Path.Combine(AppContext.BaseDirectory, "feed"));
+            WWW.Mount(FirebaseManager.baseURL, Path.Combine(AppContext.BaseDirectory, "feed"));
             if (offline) Network.Set(false, false);
             OVRInput.connected = gaze ? OVRInput.Controller.None : OVRInput.Controller.RTrackedRemote;
             StandIn.Android.Intent.launch = new StandIn.Android.Intent();
@@ -78,19 +76,17 @@ namespace Player
             {
                 case "wait": Engine.Run(Float(arg)); break;
                 case "click":
-                    Vector3? point = null;
                     float x, y, z;
                     if (a.Length >= 5 && Try(a[a.Length - 3], out x) && Try(a[a.Length - 2], out y) && Try(a[a.Length - 1], out z))
                     {
-                        point = new Vector3(x, y, z);
                         arg = string.Join(" ", a.Skip(1).Take(a.Length - 4));
                         var vis = UnityEngine.Object.FindObjectOfType<OVRPointerVisualizer>();
-                        if (vis) vis.transform.GetChild(0).position = point.Value;
+                        if (vis) vis.transform.GetChild(0).position = new Vector3(x, y, z);
                     }
-                    Pointer(arg, EventTriggerType.PointerClick, point);
+                    Pointer(arg, EventTriggerType.PointerClick);
                     break;
-                case "enter": Pointer(arg, EventTriggerType.PointerEnter, null); break;
-                case "exit": Pointer(arg, EventTriggerType.PointerExit, null); break;
+                case "enter": Pointer(arg, EventTriggerType.PointerEnter); break;
+                case "exit": Pointer(arg, EventTriggerType.PointerExit); break;
                 case "key":
                     Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg));
                     Engine.Step();
@@ -127,10 +123,10 @@ namespace Player
         static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
         static bool Try(string s, out float f) { return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f); }
 
-        static void Pointer(string path, EventTriggerType type, Vector3? point)
+        static void Pointer(string path, EventTriggerType type)
         {
             GameObject go = Resolve(path) ?? throw new ArgumentException("no active object at " + path);
-            if (EventTrigger.Dispatch(go, type, new BaseEventData { point = point }) == null)
+            if (EventTrigger.Dispatch(go, type, new BaseEventData()) == null)
                 Engine.Log("pointer: nothing takes input at " + path);
         }
 

@@ -49,7 +49,7 @@ namespace Player
         static T Text<T>(string name, Transform parent, string text) where T : TMP_Text
         {
             var go = Obj(name, parent);
-            var rect = go.AddComponent<RectTransform>();
+            go.AddComponent<RectTransform>();
             var t = go.AddComponent<T>();
             t.text = text;
             return t;
@@ -179,7 +179,6 @@ namespace Player
             Tab("left", tabs.transform, "Stories");
             var local = Tab("center", tabs.transform, "Downloads");
             var downloadSpinner = Obj("SpinnerCanvas", local.transform);
-            downloadSpinner.AddComponent<Canvas>();
             Quad("Spinner", downloadSpinner.transform).gameObject.AddComponent<Spin>();
             var settingsTab = Tab("right", tabs.transform, "Settings");
 

@@ -21,7 +21,7 @@ namespace Player
         static void GalleryScene()
         {
             CameraRig();
-            Quad("Floor", Obj("Environment").transform).transform.localPosition = new Vector3(0, -1.6f, 0);
+            Obj("Environment");
 
             // The flat panels: the main one in front, its neighbours turned towards the viewer beside it.
             Quad("ImageMain", null).transform.localPosition = new Vector3(0, 0.5f, 3);

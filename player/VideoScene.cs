@@ -15,12 +15,12 @@ namespace Player
         /// playback controls (seekbar at world (0,-1,3), scale 0.01: local x -220.485..220.485
         /// spans world x -2.2..2.2 m) and MenuUI (downloads, play next) under it, so that a
         /// recentre turns them with the video; the details panel; the autoplay countdown that
-        /// follows the head; the back button and the room shown around flat videos.
+        /// follows the head; the back button and the environment shown around flat videos.
         /// </summary>
         static void VideoScene()
         {
             CameraRig();
-            Quad("Room", Obj("Environment").transform);
+            Obj("Environment");
 
             var go = Obj("VideoPlayerController");
             var vpc = go.AddComponent<VideoPlayerController>();
@@ -44,12 +44,9 @@ namespace Player
             canvas.AddComponent<Canvas>();
             pc.ControlsCanvas = canvas;
             pc.PlayButton = Obj("PlayButton", canvas.transform, new Vector3(0, 40, 0));
-            Quad("Icon", pc.PlayButton.transform);
             pc.PauseButton = Obj("PauseButton", canvas.transform, new Vector3(0, 40, 0));
-            Quad("Icon", pc.PauseButton.transform);
             pc.Seekbar = Obj("Seekbar", canvas.transform);
             pc.Seekbar.AddComponent<RectTransform>();
-            Quad("Track", pc.Seekbar.transform).transform.localScale = new Vector3(440.97f, 6, 1);
             pc.ProgressBar = Obj("ProgressBar", pc.Seekbar.transform, new Vector3(-220.485f, 0, 0)).transform;
             Quad("Fill", pc.ProgressBar).transform.localScale = new Vector3(440.97f, 6, 1);
             pc.ElapsedText = Text("ElapsedText", canvas.transform, "00:00");

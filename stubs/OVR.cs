@@ -2,7 +2,6 @@
 // OVRScreenFade, OVRTouchpad (the host's swipes and taps), OVRInput (a controller unless the host
 // runs with gaze only), OVRTrackedRemote, OVRManager and the sample's OVRPointerVisualizer.
 using System;
-using StandIn;
 using UnityEngine;
 
 public class OVRPlatformMenu : MonoBehaviour
@@ -13,9 +12,9 @@ public class OVRPlatformMenu : MonoBehaviour
 
 public class OVRScreenFade : MonoBehaviour
 {
-    public float currentAlpha = 1f;
-    public void FadeIn() { LeanTween.value(gameObject, currentAlpha, 0f, 1f).setOnUpdate(v => currentAlpha = v); }
-    public void FadeOut() { LeanTween.value(gameObject, currentAlpha, 1f, 1f).setOnUpdate(v => currentAlpha = v); }
+    // The fade is drawn by the renderer, which is not here.
+    public void FadeIn() { }
+    public void FadeOut() { }
 }
 
 public static class OVRTouchpad

@@ -10,7 +10,6 @@ namespace TMPro
     {
         public string text = "";
         public Color color = Color.white;
-        public float fontSize = 10f;
 
         public void SetText(string value) { text = value; }
 
@@ -19,7 +18,7 @@ namespace TMPro
             get
             {
                 string[] lines = Regex.Replace(text ?? "", "<[^>]*>", "").Split('\n');
-                return new Vector2(lines.Max(l => l.Length) * fontSize * 0.05f, lines.Length * fontSize * 0.12f);
+                return new Vector2(lines.Max(l => l.Length) * 0.5f, lines.Length * 1.2f);
             }
         }
 

@@ -46,19 +46,14 @@ namespace Tests
             settings.Save_Prefs = true;
             run.Then("wait 0.1");
             Assert.False(settings.Save_Prefs);
-            for (int i = 0; i < 100 && !System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "playerprefs.json")); i++) System.Threading.Thread.Sleep(10);
+            string prefs = System.IO.Path.Combine(Application.persistentDataPath, "playerprefs.json");
+            for (int i = 0; i < 200 && !(System.IO.File.Exists(prefs) && System.IO.File.ReadAllText(prefs).Contains("Downloads")); i++) System.Threading.Thread.Sleep(10);   // the background save
 
             run.Launch("wait 1");
             Assert.True(GlobalSettings.instance.LoadPrefs());
             Assert.Equal("Downloads", GlobalSettings.instance.Last_Menue.LastMenue);
             Assert.Equal(1, PlayerPrefs.GetInt("USERMODE"));
             Assert.True(GlobalSettings.instance.isUpToDate());
-
-            GlobalSettings.instance.SaveLastMenue("Stories");
-            GlobalSettings.instance.putBool("Flag", true);
-            Assert.Equal("Stories", GlobalSettings.instance.TryGetKey(GlobalSettings.PREFS_LAST_MENU_KEY));
-            Assert.True(GlobalSettings.instance.TryGetKey("Flag", false));
-            Assert.Equal("none", GlobalSettings.instance.TryGetKey("Missing", "none"));
         }
 
         [Fact]

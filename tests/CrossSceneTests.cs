@@ -82,7 +82,7 @@ namespace Tests
             var run = new PlayerRun();
             string output = run.Launch("wait 3;back;wait 2");
             Assert.Equal(2, Regex.Matches(run.Output, "scene:").Count);   // startup and the full notice stay
-            run.Then("click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5");
+            run.Then(Accept + ";wait 5");
             Assert.DoesNotContain("scene:", run.Then("back;wait 2"));   // home stays
             output = run.Then("click " + City + "Explore;wait 4;click ContentPanel(Clone)#3/Panel;wait 3;back;wait 3");
             Assert.EndsWith("scene: StoryScene loaded", output.Split("> back")[1].Split('\n').First(l => l.Contains("scene:")).Trim());

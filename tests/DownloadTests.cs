@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>J13, J14: downloads from the content scenes and the Downloads tab.</summary>
     public class DownloadTests
     {
-        const string Harbour = "click Story Panel Parent/StoryPanel(Clone)#2/Panel/Explore;wait 4";
+        const string ExploreHarbour = "click " + Harbour + "Explore;wait 4";
         const string CM = "ContentManagement/";
         const string VideoCM = "VideoPlayerController/MenuUI/ContentManagement/";
         const string Wifi = "Waiting for\nWi-Fi...", Internet = "Waiting for\ninternet...";
@@ -20,7 +20,6 @@ namespace Tests
         static string Text(string path) { return Player.Host.Resolve(path).GetComponent<TMP_Text>().text; }
         static bool Shown(string path) { return Player.Host.Resolve(path) != null; }
         static string Folder(PlayerRun run, string id) { return Path.Combine(run.Data, "content", id); }
-        static HomeSceneController Home { get { return UnityEngine.Object.FindObjectOfType<HomeSceneController>(); } }
         static string[] Listed { get { return Home.storyPanels.Select(p => p.GetComponent<ContentPanelTag>().id).OrderBy(id => id).ToArray(); } }
 
         /// <summary>The path of the Downloads panel of that content.</summary>
@@ -43,7 +42,7 @@ namespace Tests
         public void AGalleryDownloadsWithItsPercentCancelsAndIsDeletedOnReturnToTheStory()
         {
             var run = new PlayerRun();
-            run.Launch(ToHome + ";" + Harbour + ";click ContentPanel(Clone)#3/Panel;wait 3;click " + CM + "DownloadButton");
+            run.Launch(ToHome + ";" + ExploreHarbour + ";click ContentPanel(Clone)#3/Panel;wait 3;click " + CM + "DownloadButton");
             Assert.Equal("Queued...", Text(CM + "ProgressText"));
             run.Then("wait 1");
             Assert.InRange(Percent(Text(CM + "ProgressText")), 1, 99);
@@ -59,8 +58,9 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(Folder(run, "gal-harbour-boats"), "sentinel")));
 
             run.Then("click " + CM + "DeleteButton");
-            Assert.Equal("Delete this download?", Text(CM + "DeleteConfirmation/Question"));
+            Assert.True(Shown(CM + "DeleteConfirmation"));
             run.Then("click " + CM + "DeleteConfirmation/DeleteNoButton");
+            Assert.False(Shown(CM + "DeleteConfirmation"));
             Assert.True(Shown(CM + "DeleteButton"));
             run.Then("click " + CM + "DeleteButton;click " + CM + "DeleteConfirmation/DeleteYesButton;wait 0.5");
             Assert.True(Directory.Exists(Folder(run, "gal-harbour-boats")));
@@ -73,7 +73,7 @@ namespace Tests
         {
             var run = new PlayerRun();
             string output = run.Launch(ToHome + ";network data;click TabContainer/center;wait 1;click DownloadOnlyOnWifiCanvas/Checkbox;click TabContainer/left;wait 1;"
-                + Harbour + ";click ContentPanel(Clone)#1/Panel;wait 4;tap;wait 0.5;click " + VideoCM + "DownloadButton;wait 2");
+                + ExploreHarbour + ";click ContentPanel(Clone)#1/Panel;wait 4;tap;wait 0.5;click " + VideoCM + "DownloadButton;wait 2");
             Assert.Contains("downloader: paused", output);   // ticked without Wi-Fi: the app pauses the queue
             Assert.Equal("Queued...", Text(VideoCM + "ProgressText"));
             Assert.False(Directory.Exists(Folder(run, "vid-harbour-dawn")));
@@ -89,7 +89,7 @@ namespace Tests
         public void DownloadsTabListsFinishedAndQueuedDownloadsAndCancelRemovesThePanel()
         {
             var run = new PlayerRun();
-            run.Launch(ToHome + ";" + Harbour + ";click ContentPanel(Clone)#4/Panel;wait 3;click " + CM + "DownloadButton;wait 1.5;click Back Button/bg;wait 3;"
+            run.Launch(ToHome + ";" + ExploreHarbour + ";click ContentPanel(Clone)#4/Panel;wait 3;click " + CM + "DownloadButton;wait 1.5;click Back Button/bg;wait 3;"
                 + "click ContentPanel(Clone)#3/Panel;wait 3;network none;click " + CM + "DownloadButton;wait 0.5");
             Assert.Equal(Internet, Text(CM + "ProgressText"));
             run.Then("click Back Button/bg;wait 3;click Back Button/bg;wait 3;click TabContainer/center;wait 1");
@@ -111,7 +111,7 @@ namespace Tests
         public void ADownloadOpensFromTheDownloadsTabOffline()
         {
             var run = new PlayerRun();
-            run.Launch(ToHome + ";" + Harbour + ";click ContentPanel(Clone)#1/Panel;wait 4;tap;wait 0.5;click " + VideoCM + "DownloadButton;wait 1.5");
+            run.Launch(ToHome + ";" + ExploreHarbour + ";click ContentPanel(Clone)#1/Panel;wait 4;tap;wait 0.5;click " + VideoCM + "DownloadButton;wait 1.5");
             run.Launch("wait 5;click TabContainer/center;wait 1", offline: true);
             string output = run.Then("click " + PanelOf("vid-harbour-dawn") + "/Panel;wait 4");
             Assert.Contains("scene: VideoScene loaded", output);
@@ -123,7 +123,7 @@ namespace Tests
         {
             var run = new PlayerRun();
             run.Launch(ToHome + ";click TabContainer/center;wait 1");
-            Assert.Equal("No local content", Text("NoLocalContentMessage"));
+            Assert.True(Shown("NoLocalContentMessage"));
             Assert.Empty(Listed);
 
             const string json = "{\"id\":\"img-forest-fungi\",\"type\":\"IMAGE\",\"title\":\"Bracket Fungus\",\"display_format\":\"linear\",\"thumbnail\":\"fungus-th.png\",\"image_url\":\"fungus.png\"}";

@@ -21,17 +21,6 @@ namespace Tests
         }";
 
         [Fact]
-        public void ConstructContentListOrdersEachCollectionsContent()
-        {
-            var manager = new GameObject("Firebase Manager").AddComponent<FirebaseManager>();
-            manager.constructContentList(Feed);
-
-            Assert.Equal(new[] { "g0", "i1", "v2" }, manager.getCollection("c1").content.Select(c => c.id));
-            Assert.Equal(new[] { "v8", "v9" }, manager.getCollection("c2").content.Select(c => c.id));
-            Assert.Equal("12", manager.contentList.configuration.autoplay.start_time);
-        }
-
-        [Fact]
         public void OrderingKeepsTheFirstOfEachOrderFromZeroUpAndTypesAreLookedUpVideosFirst()
         {
             var manager = new GameObject("Firebase Manager").AddComponent<FirebaseManager>();

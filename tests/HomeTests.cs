@@ -11,7 +11,6 @@ namespace Tests
     public class HomeTests
     {
 
-        static HomeSceneController Home { get { return Object.FindObjectOfType<HomeSceneController>(); } }
         static float Yaw { get { return GameObject.Find("Story Panel Parent").transform.eulerAngles.y; } }
         static StoryPanelController Panel(int order) { return Home.storyPanels.Select(p => p.GetComponentInChildren<StoryPanelController>()).First(s => s.order == order); }
         static string PathOf(int order) { return "Story Panel Parent/StoryPanel(Clone)#" + (Home.storyPanels.IndexOf(Panel(order).transform.parent.gameObject) + 1) + "/Panel"; }
@@ -160,7 +159,7 @@ namespace Tests
         {
             var run = new PlayerRun();
             Assert.Contains("ImageManager : 33 images cached", run.Launch("wait 3;key I"));
-            string help = run.Then("click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5;key F1");
+            string help = run.Then(Accept + ";wait 5;key F1");
             foreach (string line in new[] { "F1", "Prints this help", "reload with dev channel", "Alpha8", "Open Story 7" }) Assert.Contains(line, help);
 
             Assert.Contains("channels/dev/.json -> ", run.Then("key D;wait 4"));

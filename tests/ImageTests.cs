@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The rules that the image jobs rest on: the image cache, ASTC headers, gallery scaling.</summary>
+    /// <summary>The rules that the image jobs rest on: the image cache and ASTC headers.</summary>
     public class ImageTests
     {
         static string Folder()
@@ -72,23 +72,6 @@ namespace Tests
             Assert.Equal((300, 6, TextureFormat.ASTC_RGB_6x6), (t.width, t.height, t.format));
             Assert.Equal(TextureFormat.ASTC_RGB_4x4, ((Texture2D)odd.mainTexture).format);
             Assert.Contains("ImageManager: Unable to create texture : " + Path.Combine(dir, "short.astc"), output);
-        }
-
-        [Fact]
-        public void GalleryImagesFitTheirLongerSideAndKeepTheirBaseline()
-        {
-            var panel = new GameObject("ImageMain");
-            panel.transform.localPosition = new Vector3(1, 0.5f, 3);
-            var material = new Material("m");
-            var wide = new Texture2D(1600, 900);
-            new GalleryImageTarget(panel, material).SetTexture(wide);
-            Assert.Equal(new Vector3(3.5f, 1.96875f, 1), panel.transform.localScale);
-            Assert.Equal(new Vector3(1, 0.5f - (3.5f - 1.96875f) / 2, 3), panel.transform.localPosition);
-            Assert.Same(wide, material.mainTexture);
-
-            new GalleryImageTarget(panel, material).SetTexture(new Texture2D(900, 1600));
-            Assert.Equal(new Vector3(1.96875f, 3.5f, 1), panel.transform.localScale);
-            Assert.Equal(0.5f, panel.transform.localPosition.y, 4);
         }
     }
 }

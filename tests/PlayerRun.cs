@@ -10,8 +10,9 @@ namespace Tests
     /// <summary>Runs the player as its users do, commands in and printed lines out.</summary>
     public sealed class PlayerRun
     {
+        public const string Accept = "click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton";
         /// <summary>A first launch: the notice accepted, then home.</summary>
-        public const string ToHome = "wait 3;click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton;wait 5";
+        public const string ToHome = "wait 3;" + Accept + ";wait 5";
         public const string Music = "Story Panel Parent/StoryPanel(Clone)#1/Panel/";
         public const string Harbour = "Story Panel Parent/StoryPanel(Clone)#2/Panel/";
         public const string Forest = "Story Panel Parent/StoryPanel(Clone)#4/Panel/";
@@ -45,6 +46,6 @@ namespace Tests
             return log.ToString().Substring(from);
         }
 
-        public static string Tree(string path = null) { return Player.Host.Tree(path); }
+        public static HomeSceneController Home { get { return UnityEngine.Object.FindObjectOfType<HomeSceneController>(); } }
     }
 }

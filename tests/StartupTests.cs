@@ -2,16 +2,13 @@ using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
+using static Tests.PlayerRun;
 
 namespace Tests
 {
     /// <summary>J1-J4: the start-up flow through the player's scenes.</summary>
     public class StartupTests
     {
-        const string Accept = "click PrivacyPolicySceneController/PrivacyPolicyMain/AcceptButton";
-
-        static HomeSceneController Home { get { return Object.FindObjectOfType<HomeSceneController>(); } }
-
         [Fact]
         public void LaunchIsRefusedByTheStoreAndBackOnTheErrorSceneQuits()
         {
@@ -46,7 +43,7 @@ namespace Tests
         public void LaterLaunchGoesHomeAndThePrivacyLinkOpensTheShortNotice()
         {
             var run = new PlayerRun();
-            run.Launch("wait 3;" + Accept + ";wait 5");
+            run.Launch(ToHome);
             string output = run.Launch("wait 4;click PrivacyPolicyLink;wait 2");
 
             Assert.DoesNotContain("PrivacyPolicyScene loaded additively", output);

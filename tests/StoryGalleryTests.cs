@@ -78,6 +78,7 @@ namespace Tests
             Assert.Equal("Noodle Stall", Title);
             Assert.Equal("Indicator0", CurrentDot());
             Assert.Equal(new Vector3(3.5f, 1.96875f, 1), GameObject.Find("ImageMain").transform.localScale);
+            Assert.Equal(0.5f - (3.5f - 1.96875f) / 2, GameObject.Find("ImageMain").transform.localPosition.y, 4);   // the bottom edge stays on the baseline
             Assert.Null(GameObject.Find("ImageLeft"));
 
             run.Then("swipe left;wait 0.5");

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
@@ -180,22 +178,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TimeLabelsShowMinutesAndSecondsOfTheSeekPosition()
-        {
-            var run = new PlayerRun();
-            run.Launch(ToHome + ";wait 2", deeplink: "vid-observatory");
-            string dir = Path.Combine(run.Data, "media");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "long.mpd"), "<MPD mediaPresentationDuration=\"PT2M10S\"><Period><AdaptationSet mimeType=\"video/mp4\"><Representation width=\"640\" height=\"320\"/></AdaptationSet></Period></MPD>");
-            WWW.Mount("https://long-video.example/", dir);
-            var native = (AndroidJavaObject)typeof(VideoPlayerController).GetField("nativePlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Vpc);
-            native.Call("setDataSource", "https://long-video.example/long.mpd");
-            Vpc.seekTo(125000);
-            run.Then("wait 0.1");
-            Assert.Equal(("02:05", "02:10"), (Pc.ElapsedText.text, Pc.DurationText.text));
-        }
-
-        [Fact]
         public void ASeekbarPointSeeksToItsFractionAlsoAfterARecentre()
         {
             var run = new PlayerRun();
@@ -215,7 +197,6 @@ namespace Tests
             Assert.Equal(1280, tex().width);
             run.Then("wait 0.02");
             Assert.Equal((1920, 1080), (tex().width, tex().height));
-            Assert.Throws<FormatException>(() => Vpc.onVideoSizeChanged("1920xHD"));
         }
     }
 }

@@ -23,25 +23,21 @@ namespace StandIn.Android
 
         readonly Action tick;
         readonly List<KeyValuePair<string, string>> outbox = new List<KeyValuePair<string, string>>();
-        string audioFormat, codec, path;
-        IntPtr surface;
         bool streaming, preparing, ready, playing, ended, stalled;
         float prepareLeft;
         double position;
         long duration;
         int width, height;
-        float yaw, pitch, roll;
 
         public NativePlayer(Activity activity) { tick = Tick; }
 
-        public void init(string audioFormat, string codec) { this.audioFormat = audioFormat; this.codec = codec; }
+        public void init(string audioFormat, string codec) { }
 
-        public void setSurface(IntPtr surface) { this.surface = surface; }
+        public void setSurface(IntPtr surface) { }
 
         /// <summary>Reads the media's duration and size, then prepares: buffering (streams), ready after 0.5 s.</summary>
         public void setDataSource(string path)
         {
-            this.path = path;
             streaming = path.StartsWith("http://") || path.StartsWith("https://");
             position = 0; duration = 0; width = height = 0;
             ready = ended = preparing = stalled = false;
@@ -101,7 +97,7 @@ namespace StandIn.Android
             Engine.Log("player: release");
         }
 
-        public void setViewerAngles(float yaw, float pitch, float roll) { this.yaw = yaw; this.pitch = pitch; this.roll = roll; }
+        public void setViewerAngles(float yaw, float pitch, float roll) { }
 
         // ------------------------------------------------------------------ frames
 

@@ -18,11 +18,7 @@ namespace UnityEngine.EventSystems
 {
     public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerClick = 4 }
 
-    public class BaseEventData
-    {
-        /// <summary>Not Unity's: the world point the pointer is at, when the host gave one.</summary>
-        public Vector3? point;
-    }
+    public class BaseEventData { }
 
     public class EventTrigger : MonoBehaviour
     {

@@ -56,7 +56,6 @@ namespace UnityEngine
         public float startWidth, endWidth;
         readonly Vector3[] points = new Vector3[2];
         public Vector3 GetPosition(int index) { return points[index]; }
-        public void SetPosition(int index, Vector3 p) { points[index] = p; }
     }
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }

@@ -20,7 +20,6 @@ namespace UnityEngine
         public string url { get; private set; }
         public byte[] bytes { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get { return true; } }
         public override bool keepWaiting { get { return false; } }
 
         public WWW(string url)
