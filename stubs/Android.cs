@@ -47,7 +47,7 @@ namespace UnityEngine
             catch (TargetInvocationException ex) { throw ex.InnerException; }
         }
 
-        static T Wrap<T>(object r)
+        protected static T Wrap<T>(object r)
         {
             if (typeof(T) == typeof(AndroidJavaObject)) return r == null ? default(T) : (T)(object)new AndroidJavaObject(r);
             return r == null ? default(T) : (T)Convert.ChangeType(r, typeof(T));
@@ -81,7 +81,7 @@ namespace UnityEngine
         {
             var p = type.GetProperty(field, BindingFlags.Public | BindingFlags.Static);
             object v = p != null ? p.GetValue(null) : type.GetField(field, BindingFlags.Public | BindingFlags.Static).GetValue(null);
-            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(v) : (T)v;
+            return Wrap<T>(v);
         }
     }
 
