@@ -70,8 +70,9 @@ public class ImageManager : MonoBehaviour
     {
         string path = url;
         // The bundle and disk caches are keyed only by the unescaped file name, so different URLs
-        // ending in the same name share an entry.
-        string filename = WWW.UnEscapeURL(Path.GetFileName(url));
+        // ending in the same name share an entry. Separators that come out of the unescaping are
+        // dropped with the folders before them, so the file stays inside the cache folder.
+        string filename = Path.GetFileName(WWW.UnEscapeURL(Path.GetFileName(url)));
         // Anything not starting with "http" is read as a local file path.
         bool local = !path.StartsWith("http");
         Texture2D tex = null;
@@ -157,7 +158,11 @@ public class ImageManager : MonoBehaviour
             {
                 try
                 {
-                    tex = new Texture2D(www.texture.width, www.texture.height, www.texture.format, false);
+                    // Each read of www.texture makes a new texture, so it is read once and destroyed
+                    // once its size and format are taken.
+                    Texture2D downloaded = www.texture;
+                    tex = new Texture2D(downloaded.width, downloaded.height, downloaded.format, false);
+                    Destroy(downloaded);
                     www.LoadImageIntoTexture(tex);
                     tex.wrapMode = TextureWrapMode.Clamp;
                 }
@@ -261,8 +266,10 @@ public class ImageManager : MonoBehaviour
             textureIndex.Remove(remove);
         }
 
-        // Add Texture
-        textureCache.Add(url, texture);
+        // Add Texture. A URL loaded twice at once (or listed twice) replaces its entry and moves
+        // to the end.
+        textureCache[url] = texture;
+        textureIndex.Remove(url);
         textureIndex.Add(url);
     }
 
@@ -270,9 +277,8 @@ public class ImageManager : MonoBehaviour
     // Load from Bundle
     static Texture2D checkBundle(string name)
     {
-        // The extension is stripped to form the resource path. A name with no '.' makes Remove
-        // throw.
-        Texture2D _resource = Resources.Load<Texture2D>("bundled_thumbs/" + name.Remove(name.LastIndexOf('.')));
+        // The extension, if any, is stripped to form the resource path.
+        Texture2D _resource = Resources.Load<Texture2D>("bundled_thumbs/" + Path.GetFileNameWithoutExtension(name));
         if (_resource != null)
         {
             _resource.wrapMode = TextureWrapMode.Clamp;

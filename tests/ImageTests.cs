@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using StandIn;
@@ -40,6 +41,26 @@ namespace Tests
             Assert.DoesNotContain("/f0.png", output);   // used again, so kept
             Assert.Contains("/f51.png", output);
             Assert.Contains("/f1.png", output);         // the least recently used went out
+        }
+
+        [Fact]
+        public void OverlappingLoadsOfOneImageAndNamesWithoutADotReachTheirTargets()
+        {
+            var run = new PlayerRun();
+            run.Launch("wait 0.1", offline: true);
+            string dir = Folder(), png = Path.Combine(System.AppContext.BaseDirectory, "feed", "media", "music-th.png");
+            File.Copy(png, Path.Combine(dir, "twice.png"));
+            File.Copy(png, Path.Combine(dir, "nodot"));
+            var mats = Enumerable.Range(0, 4).Select(i => new Material("m" + i)).ToArray();
+            string twice = Path.Combine(dir, "twice.png");
+            ImageManager.instance.StartCoroutine(ImageManager.instance.loadImage(twice, new MaterialTarget(mats[0])));
+            ImageManager.instance.StartCoroutine(ImageManager.instance.loadImage(twice, new MaterialTarget(mats[1])));
+            ImageManager.instance.StartCoroutine(ImageManager.instance.loadImages(new List<string> { Path.Combine(dir, "nodot"), Path.Combine(dir, "nodot") },
+                new List<ImageManager.IImageTarget> { new MaterialTarget(mats[2]), new MaterialTarget(mats[3]) }));
+            string output = run.Then("wait 0.5;key I");
+            Assert.DoesNotContain("Exception", output);
+            Assert.All(mats, m => Assert.NotNull(m.mainTexture));
+            Assert.Contains("ImageManager : 2 images cached", output);
         }
 
         static byte[] Astc(byte block, int width, int height, int dataBytes)
