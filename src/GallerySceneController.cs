@@ -104,8 +104,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         SfxPlayer.instance.startBgm();
 
         OVRTouchpad.Create();
-        // The handler is removed in both back paths; the StartupScene path in OnBackPressed leaves
-        // it attached.
+        // The handler is removed on every back path, so the static event holds no destroyed scene.
         OVRTouchpad.TouchHandler += OculusTouchpadHandler;
     }
 
@@ -279,9 +278,8 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
             WWW www = new WWW(jsonPath);
             yield return www;
             img = JsonUtility.FromJson<Firebase.Image>(www.text);
-            // This adds imageId as an extra folder level under contentPath, which already ends in
-            // imageId.
-            img.setImageUrl(contentPath + "/" + imageId + "/" + img.getImageUrl());
+            // contentPath already ends in imageId; the image file lies beside content.json.
+            img.setImageUrl(contentPath + "/" + img.getImageUrl());
             images.Add(img);
         }
         else
@@ -443,6 +441,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         if (!DeeplinkManager.instance.consumed)
         {
             DeeplinkManager.instance.consumed = true;
+            OVRTouchpad.TouchHandler -= OculusTouchpadHandler;
             OpenScene("StartupScene");
         }
         else

@@ -27,6 +27,7 @@ namespace Tests
             output = run.Then("back;wait 6");
             Assert.True(output.IndexOf("scene: StartupScene loaded") < output.IndexOf("scene: HomeScene loaded"));
             Assert.True(DeeplinkManager.instance.consumed);
+            Assert.DoesNotContain("Exception", run.Then("swipe right;wait 1"));   // the content scene is gone
 
             Assert.DoesNotContain(scene, run.Launch("wait 5", deeplink: "no-such-id"));
             Assert.Contains("scene: HomeScene loaded", run.Output);

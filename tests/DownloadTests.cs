@@ -143,6 +143,10 @@ namespace Tests
             Assert.False(Directory.Exists(Folder(run, "img-harbour-pano")));
             Assert.True(Directory.Exists(Folder(run, "img-forest-fungi")));
             Assert.True(Directory.Exists(Folder(run, "gal-harbour-boats")));   // a sentinel counts as downloaded
+
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "feed", "media", "fungus.png"), Path.Combine(Folder(run, "img-forest-fungi"), "fungus.png"));
+            run.Then("click " + PanelOf("img-forest-fungi") + "/Panel;wait 3");
+            Assert.Equal("fungus.png", GameObject.Find("ImageMain").GetComponent<Renderer>().material.mainTexture.name);   // beside its content.json
         }
 
         [Fact]

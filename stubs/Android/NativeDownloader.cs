@@ -4,7 +4,7 @@
 // through WWW and writing the files at a simulated 1024 bytes per second of game time, and lays
 // the item out as the app reads it: content/<id>/content.json (the feed item with "type" and
 // local file names), its files, then the empty file "sentinel". A gallery's images go to
-// content/<gallery>/<image>/, a single image's file to content/<image>/<image>/. It waits while
+// content/<gallery>/<image>/, a single image's file beside its content.json. It waits while
 // paused or without a usable network and calls back the "DownloadManager" object.
 using System;
 using System.Collections.Generic;
@@ -278,7 +278,7 @@ namespace StandIn.Android
             }
             else if (entry.Key == "IMAGE")
             {
-                Localize(job, o, "image_url", Path.Combine(job.dir, id));
+                Localize(job, o, "image_url", job.dir);
                 o.Remove("astc_image_url");
             }
             else
