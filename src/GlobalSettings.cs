@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using CielaSpike;
 using System;
 
 /// <summary>
@@ -97,8 +96,8 @@ public class GlobalSettings : MonoBehaviour {
 
 	public bool SavePrefs()
 	{		
-		// Runs through Thread Ninja and returns true before the save has finished.
-		this.StartCoroutineAsync(savePrefsAsync());
+		// PlayerPrefs may only be used on the main thread, so the save runs as a coroutine there.
+		this.StartCoroutine(savePrefsAsync());
 		return true;
 	}
 			

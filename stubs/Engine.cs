@@ -38,6 +38,8 @@ namespace StandIn
         static readonly List<Action> pendingSceneOps = new List<Action>();
         internal static readonly List<Action> tickers = new List<Action>();
         public static bool QuitRequested { get; internal set; }
+        /// <summary>The thread that runs the frames: the one that started this run.</summary>
+        internal static int MainThread { get; private set; }
 
         // ------------------------------------------------------------------ host API
 
@@ -93,6 +95,7 @@ namespace StandIn
         /// <summary>Clears every object, scene, tween, timer and routine, as a new process would.</summary>
         public static void Reset()
         {
+            MainThread = Environment.CurrentManagedThreadId;
             foreach (var go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             objects.Clear(); scenes.Clear(); pendingAwake.Clear(); pendingDestroy.Clear();
             pendingSceneOps.Clear(); tickers.Clear(); routines.Clear(); invokes.Clear();

@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void GlobalSettingsSaveOffTheMainThreadAndLoadOnTheNextRun()
+        public void GlobalSettingsSaveOnTheMainThreadAndLoadOnTheNextRun()
         {
             var run = new PlayerRun();
             run.Launch("wait 1");
@@ -46,8 +46,7 @@ namespace Tests
             settings.Save_Prefs = true;
             run.Then("wait 0.1");
             Assert.False(settings.Save_Prefs);
-            string prefs = System.IO.Path.Combine(Application.persistentDataPath, "playerprefs.json");
-            for (int i = 0; i < 200 && !(System.IO.File.Exists(prefs) && System.IO.File.ReadAllText(prefs).Contains("Downloads")); i++) System.Threading.Thread.Sleep(10);   // the background save
+            Assert.Contains("Downloads", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "playerprefs.json")));
 
             run.Launch("wait 1");
             Assert.True(GlobalSettings.instance.LoadPrefs());

@@ -103,16 +103,24 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasKey(string key) { lock (gate) return Values.ContainsKey(key); }
-        public static int GetInt(string key, int defaultValue = 0) { lock (gate) return Values.TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue; }
-        public static string GetString(string key) { lock (gate) return Values.TryGetValue(key, out var v) ? v : ""; }
-        public static void SetInt(string key, int value) { lock (gate) Values[key] = value.ToString(); }
-        public static void SetString(string key, string value) { lock (gate) Values[key] = value; }
-        public static void DeleteAll() { lock (gate) Values.Clear(); }
+        public static bool HasKey(string key) { lock (gate) return Main("HasKey").ContainsKey(key); }
+        public static int GetInt(string key, int defaultValue = 0) { lock (gate) return Main("GetInt").TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue; }
+        public static string GetString(string key) { lock (gate) return Main("GetString").TryGetValue(key, out var v) ? v : ""; }
+        public static void SetInt(string key, int value) { lock (gate) Main("SetInt")[key] = value.ToString(); }
+        public static void SetString(string key, string value) { lock (gate) Main("SetString")[key] = value; }
+        public static void DeleteAll() { lock (gate) Main("DeleteAll").Clear(); }
+
+        /// <summary>As in Unity, PlayerPrefs throw when used off the main thread.</summary>
+        static Dictionary<string, string> Main(string method)
+        {
+            if (Environment.CurrentManagedThreadId != Engine.MainThread) throw new UnityException(method + " can only be called from the main thread.");
+            return Values;
+        }
 
         /// <summary>Writes the preferences to disk; the player also saves them when it quits.</summary>
         public static void Save()
         {
+            Main("Save");
             lock (gate)
             {
                 if (values == null || Application.persistentDataPath == null) return;
