@@ -303,6 +303,11 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
             yield return StartCoroutine(
                 ImageManager.instance.loadImage(c.getThumbnail(), new MaterialTarget(spc.GetComponent<MeshRenderer>().material))
             );
+            // The Downloads tab was opened meanwhile and has rebuilt the shared list.
+            if (Helpers.viewingTab != "STORIES")
+            {
+                yield break;
+            }
         }
         
         // Rotates the parent by half the overflow beyond five panels. Example: 9 panels give 2 ×
@@ -333,6 +338,10 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         }
 
         yield return null;
+        if (Helpers.viewingTab != "STORIES")
+        {
+            yield break;
+        }
         for (int i = 0; i < storyPanels.Count; i++)
         {
             Transform panel = storyPanels[i].transform;
@@ -385,13 +394,14 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     /// <summary>
     /// Moves at most maxScroll panels and stops when pivot reaches Count-3, leaving the last panel
     /// at pivot+2. Example: with 12 panels and pivot 2, the first swipe gives min(5, 7) = 5, so
-    /// pivot becomes 7. The next gives min(5, 2) = 2, so pivot becomes 9.
+    /// pivot becomes 7. The next gives min(5, 2) = 2, so pivot becomes 9. With five panels or
+    /// fewer, or on the Downloads tab, nothing scrolls.
     /// </summary>
     public void scrollStoriesLeft()
     {
         int scrollAmount = Mathf.Min(maxScroll, storyPanels.Count - pivot - 3);
         // Input is ignored until the running rotation completes and resets scrollMode.
-        if (scrollMode == ScrollMode.NONE && scrollAmount != 0)
+        if (scrollMode == ScrollMode.NONE && scrollAmount > 0 && Helpers.viewingTab == "STORIES")
         {
             scrollMode = ScrollMode.LEFT;
             setFadeState(pivot + (scrollAmount));
@@ -411,7 +421,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     {
         int scrollAmount = Mathf.Min(maxScroll, pivot - 2);
             
-        if (scrollMode == ScrollMode.NONE && scrollAmount != 0)
+        if (scrollMode == ScrollMode.NONE && scrollAmount != 0 && Helpers.viewingTab == "STORIES")
         {
             scrollMode = ScrollMode.RIGHT;
             setFadeState(pivot - (scrollAmount));
@@ -574,6 +584,11 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
                 jsonPath = "file://" + jsonPath;
                 WWW www = new WWW(jsonPath);
                 yield return www;
+                // The Stories tab was opened meanwhile and has rebuilt the shared list.
+                if (Helpers.viewingTab != "LOCAL")
+                {
+                    yield break;
+                }
                 JSONNode node = JSON.Parse(www.text);
                 
                 // SimpleJSON's ToString keeps the quotes, so they are stripped. Types other than
@@ -603,7 +618,13 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
                     v.setThumbnail(di.FullName + Path.DirectorySeparatorChar + v.getThumbnail());
                     yield return StartCoroutine(addVideoPanel(v));
                 }
+                www.Dispose();
             }
+        }
+
+        if (Helpers.viewingTab != "LOCAL")
+        {
+            yield break;
         }
 
         // Queued downloads
@@ -637,6 +658,11 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
             {
                 Video v = FirebaseManager.instance.getVideo(id);
                 yield return StartCoroutine(addVideoPanel(v));
+            }
+
+            if (Helpers.viewingTab != "LOCAL")
+            {
+                yield break;
             }
 
             // The panel is null when the type matched none of the three; displayDownloadingMessage

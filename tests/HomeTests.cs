@@ -40,6 +40,25 @@ namespace Tests
         }
 
         [Fact]
+        public void TabsSwitchedMidBuildKeepTheirOwnPanelsAndSwipesScrollOnlyAFullCarousel()
+        {
+            var run = new PlayerRun();
+            string folder = System.IO.Path.Combine(run.Data, "content", "img-forest-fungi");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "content.json"), "{\"id\":\"img-forest-fungi\",\"type\":\"IMAGE\",\"display_format\":\"linear\"}");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "sentinel"), "");
+            string output = run.Launch(ToHome + ";swipe left;wait 2;click TabContainer/center;wait 1;swipe right;wait 2");   // the pivot left by the carousel
+            output += run.Then("click TabContainer/left;wait 0.05;click TabContainer/center;wait 2");
+            Assert.Equal("img-forest-fungi", Home.storyPanels.Single().GetComponent<ContentPanelTag>().id);
+            output += run.Then("click TabContainer/left;wait 2;click TabContainer/center;wait 0.02;click TabContainer/left;wait 3");
+            Assert.Equal(8, Home.storyPanels.Count(p => p.GetComponentInChildren<StoryPanelController>() != null));
+            Assert.All(Home.storyPanels, p => Assert.Equal(-0.15f, p.transform.localPosition.y, 2));   // fanned, not in rows
+            output += run.Then("key D;wait 4;swipe left;wait 2");
+            Assert.Equal(0, Yaw, 2);   // two panels: nothing to scroll
+            Assert.DoesNotMatch("Exception|command failed", output);
+        }
+
+        [Fact]
         public void LookingAtAnEdgePanelScrollsAndOnlyNearPanelsTakeInput()
         {
             var run = new PlayerRun();

@@ -179,11 +179,13 @@ public class FirebaseManager : MonoBehaviour {
 		yield return www;
 
 		if (www.error != null) {
+			www.Dispose();
 			ready = true;
 			failed = true;
 			yield break;
 		} else {
 			this.constructContentList (www.text);
+			www.Dispose();
 		}
 		ready = true;
 	}

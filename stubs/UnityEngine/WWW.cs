@@ -9,7 +9,7 @@ using StandIn;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly Dictionary<string, string> mounts = new Dictionary<string, string>();
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
@@ -21,6 +21,7 @@ namespace UnityEngine
         public byte[] bytes { get; private set; }
         public string error { get; private set; }
         public override bool keepWaiting { get { return false; } }
+        public bool isDone { get { return true; } }
 
         public WWW(string url)
         {
@@ -62,5 +63,8 @@ namespace UnityEngine
         public void LoadImageIntoTexture(Texture2D tex) { tex.CopyFrom(texture); }
 
         public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
+
+        /// <summary>Releases the downloaded data; the request can't be read after it.</summary>
+        public void Dispose() { bytes = null; }
     }
 }
