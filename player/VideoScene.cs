@@ -21,6 +21,7 @@ namespace Player
         {
             CameraRig();
             Obj("Environment");
+            RenderSettings.skybox = new Material("Skybox");   // the scene's lighting settings
 
             var go = Obj("VideoPlayerController");
             var vpc = go.AddComponent<VideoPlayerController>();

@@ -319,8 +319,9 @@ public class VideoPlayerController : MonoBehaviour {
                 }
             }
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            Debug.LogException(e);
         }
     }
 
@@ -386,6 +387,8 @@ public class VideoPlayerController : MonoBehaviour {
             string contentPath = localPath + "/content.json";
             contentPath = "file://" + contentPath;
             WWW www = new WWW(contentPath);
+            // Not a coroutine, so the local read is waited for here before its text is used.
+            while (!www.isDone) { }
             v = JsonUtility.FromJson<Video>(www.text);
         }
         else
@@ -411,16 +414,6 @@ public class VideoPlayerController : MonoBehaviour {
     {
         resetFadeTimer();
 
-        if (isAmbisonic)
-        {
-            OVRManager.cpuLevel = 3;
-
-            if (DeviceUtil.IsOculusGo)
-            {
-                UnityEngine.XR.XRSettings.eyeTextureResolutionScale = 1.25f;
-            }
-        }
-
         linearPlayer.gameObject.SetActive(false);
 
         // Waits one frame before creating the surface and player.
@@ -433,6 +426,18 @@ public class VideoPlayerController : MonoBehaviour {
         string path = GetVideoPath(v);
 
         InitPlayer(v, path);
+
+        // InitPlayer has set the flag for this video.
+        if (isAmbisonic)
+        {
+            OVRManager.cpuLevel = 3;
+
+            if (DeviceUtil.IsOculusGo)
+            {
+                UnityEngine.XR.XRSettings.eyeTextureResolutionScale = 1.25f;
+            }
+        }
+
         SetSurface();
 
         SetDataSource(path);
@@ -491,7 +496,8 @@ public class VideoPlayerController : MonoBehaviour {
 
         Representation rep = (v.getPreferredRepresentation());
         // Any audio format other than stereo, compared case-insensitively, is treated as ambisonic
-        // and drives head-angle updates.
+        // and drives head-angle updates. The flag is static, so each video sets it anew.
+        isAmbisonic = false;
         if (rep.audio_format.ToUpper() != "STEREO")
         {
             isAmbisonic = true;
