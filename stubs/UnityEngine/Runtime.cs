@@ -85,7 +85,6 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, string> values;
-        static readonly object gate = new object();
         static string loadedFrom;
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); } }
@@ -103,12 +102,12 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasKey(string key) { lock (gate) return Main("HasKey").ContainsKey(key); }
-        public static int GetInt(string key, int defaultValue = 0) { lock (gate) return Main("GetInt").TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue; }
-        public static string GetString(string key) { lock (gate) return Main("GetString").TryGetValue(key, out var v) ? v : ""; }
-        public static void SetInt(string key, int value) { lock (gate) Main("SetInt")[key] = value.ToString(); }
-        public static void SetString(string key, string value) { lock (gate) Main("SetString")[key] = value; }
-        public static void DeleteAll() { lock (gate) Main("DeleteAll").Clear(); }
+        public static bool HasKey(string key) { return Main("HasKey").ContainsKey(key); }
+        public static int GetInt(string key, int defaultValue = 0) { return Main("GetInt").TryGetValue(key, out var v) && int.TryParse(v, out int i) ? i : defaultValue; }
+        public static string GetString(string key) { return Main("GetString").TryGetValue(key, out var v) ? v : ""; }
+        public static void SetInt(string key, int value) { Main("SetInt")[key] = value.ToString(); }
+        public static void SetString(string key, string value) { Main("SetString")[key] = value; }
+        public static void DeleteAll() { Main("DeleteAll").Clear(); }
 
         /// <summary>As in Unity, PlayerPrefs throw when used off the main thread.</summary>
         static Dictionary<string, string> Main(string method)
@@ -121,15 +120,12 @@ namespace UnityEngine
         public static void Save()
         {
             Main("Save");
-            lock (gate)
-            {
-                if (values == null || Application.persistentDataPath == null) return;
-                Directory.CreateDirectory(Application.persistentDataPath);
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
-            }
+            if (values == null || Application.persistentDataPath == null) return;
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
         }
 
-        internal static void Forget() { lock (gate) values = null; }
+        internal static void Forget() { values = null; }
     }
 
     public static class JsonUtility
