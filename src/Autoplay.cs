@@ -72,7 +72,7 @@ public class Autoplay : MonoBehaviour, BackButton.IOnButtonClick
             // Only a display_format of "linear" (in any letter case) gives LINEAR. Every other
             // value plays as immersive.
             VideoPlayerController.MODE mode =
-                preferredRepresentation.display_format.ToLower() == "linear" ?
+                preferredRepresentation.display_format.ToLower() == Strings.LINEAR ?
                 VideoPlayerController.MODE.LINEAR :
                 VideoPlayerController.MODE.VR_360;
 
@@ -204,7 +204,7 @@ public class Autoplay : MonoBehaviour, BackButton.IOnButtonClick
         {
             Firebase.Content content = c.content[i];
             // Images and galleries are skipped. Only the next entry of type "VIDEO" counts.
-            if (content.type == "VIDEO")
+            if (content.type == Strings.VIDEO)
             {
                 next = FirebaseManager.instance.getVideo(content.id);
                 return;

@@ -77,7 +77,7 @@ public class ContentManagement : MonoBehaviour {
 		// The status text changes to the waiting message while waitingForConnection is set.
 		if (!DownloadManager.instance.waitingForConnection)
 		{
-			progressText.text = "Queued...";
+			progressText.text = Strings.DOWNLOADING;
 		} else
 		{
 			progressText.text = Strings.WAITING_FOR_CONNECTION;

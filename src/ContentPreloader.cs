@@ -20,15 +20,15 @@ public class ContentPreloader : MonoBehaviour {
             {
                 switch (content.type)
                 {
-                    case "VIDEO":
+                    case Strings.VIDEO:
                         Firebase.Video video = FirebaseManager.instance.getVideo(content.id);
                         images.Add(video.getThumbnail());
                         break;
-                    case "IMAGE":
+                    case Strings.IMAGE:
                         Firebase.Image image = FirebaseManager.instance.getImage(content.id);
                         images.Add(image.getThumbnail());
                         break;
-                    case "GALLERY":
+                    case Strings.GALLERY:
                         Firebase.Gallery gallery = FirebaseManager.instance.getGallery(content.id);
                         images.Add(gallery.getThumbnail());
                         break;

@@ -100,7 +100,7 @@ public class DownloadManager : MonoBehaviour {
 	private void resumeDownloader(){
 		nativeDownloader.Call("resumeDownloads");
 		if(isDownloading(currentContentId) || isQueued(currentContentId)){
-			contentManagement.progressText.text = "Queued...";
+			contentManagement.progressText.text = Strings.DOWNLOADING;
 		}
 	}
 	private void Start(){
@@ -255,7 +255,7 @@ public class DownloadManager : MonoBehaviour {
 			}
 		}
 		if(contentManagement){ // we are on the management screen so we need to update the state based on our network state
-			contentManagement.progressText.text = waitingForConnection ? Strings.WAITING_FOR_CONNECTION : "Queued...";
+			contentManagement.progressText.text = waitingForConnection ? Strings.WAITING_FOR_CONNECTION : Strings.DOWNLOADING;
 		}
 		foreach(var ds in GameObject.FindObjectsOfType<DownloadOverlay>())
 		{

@@ -10,7 +10,7 @@ public class DownloadOverlay : MonoBehaviour {
 	public GameObject cancelSelected;
 
 	public void selectCancel(){
-		cancelSelected.GetComponent<MeshRenderer>().material.color = new Color32 (107, 107, 107, 255);
+		cancelSelected.GetComponent<MeshRenderer>().material.color = Colors.secondaryDark;
 	}
 	public void unSelectCancel(){
 		cancelSelected.GetComponent<MeshRenderer>().material.color = Color.black;
@@ -24,7 +24,7 @@ public class DownloadOverlay : MonoBehaviour {
 	}
 	public void updateState(){
 		if(DownloadManager.instance.waitingForConnection == false){
-			this.text.text = "Queued...";
+			this.text.text = Strings.DOWNLOADING;
 		}else{
 			this.text.text = Strings.WAITING_FOR_CONNECTION;
 		}

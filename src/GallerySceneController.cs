@@ -57,7 +57,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         var inputController = cameraInputSystem.transform.Find("InputController").gameObject;
         inputController.SetActive(true);
 
-        AnalyticsHelper.ScreenView("gallery");
+        AnalyticsHelper.ScreenView(AnalyticsHelper.SCREEN_GALLERY);
         
         environment = GameObject.Find("Environment");
         Camera.main.clearFlags = CameraClearFlags.Skybox;
@@ -337,7 +337,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         // panel. A null display_format throws here.
         switch (image.display_format.ToLower())
         {
-            case "mono":
+            case Strings.MONO:
                 RenderSettings.skybox = monoSkybox;
                 yield return StartCoroutine(setup360Image(index));
                 break;
@@ -435,7 +435,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
 
     protected override void OnBackPressed()
     {
-        AnalyticsHelper.BackClicked("gallery");
+        AnalyticsHelper.BackClicked(AnalyticsHelper.SCREEN_GALLERY);
         // The first back press after a deeplink goes to StartupScene exactly once; later presses
         // follow the normal story or home route.
         if (!DeeplinkManager.instance.consumed)

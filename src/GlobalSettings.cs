@@ -123,9 +123,8 @@ public class GlobalSettings : MonoBehaviour {
 
 	public bool SaveLastMenue(string str){			
 		Last_Menue.LastMenue = str;
-		// Same key as PREFS_LAST_MENU_KEY, but with no PlayerPrefs.Save call it is written to disk
-		// only at the next save.
-		PlayerPrefs.SetString ("LastMenu", Last_Menue.LastMenue);
+		// With no PlayerPrefs.Save call the key is written to disk only at the next save.
+		PlayerPrefs.SetString (PREFS_LAST_MENU_KEY, Last_Menue.LastMenue);
 		return true;
 	}
 

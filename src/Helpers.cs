@@ -133,9 +133,9 @@ public class Helpers : MonoBehaviour
     {
         float width = panelScale * panelWidth * 0.5f;
 
-        // 57.29578 converts radians to degrees. With width 1.25, scale 1.1, distance 4.5 and
-        // padding 0.075: 2*atan(0.6875/4.5) + atan(0.075/4.5) ≈ 0.320 rad ≈ 18.3°.
-        return (float) (57.29578f * (2 * Mathf.Atan(width / distance) + Mathf.Atan(padding / distance)));
+        // With width 1.25, scale 1.1, distance 4.5 and padding 0.075: 2*atan(0.6875/4.5) +
+        // atan(0.075/4.5) ≈ 0.320 rad ≈ 18.3°.
+        return Mathf.Rad2Deg * (2 * Mathf.Atan(width / distance) + Mathf.Atan(padding / distance));
     }
 
     private static void arrangeRow(List<GameObject> panels, float angleBetweenPanels, float panelScale,

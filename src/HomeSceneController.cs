@@ -74,7 +74,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
 
         // Setup analytics
         SfxPlayer.setupSounds(GameObject.Find("PrivacyPolicyLink"));
-        AnalyticsHelper.ScreenView("main_menu");
+        AnalyticsHelper.ScreenView(AnalyticsHelper.SCREEN_MAIN_MENU);
         setupCopyright();
         foreach (OVRTrackedRemote controllerModel in Resources.FindObjectsOfTypeAll<OVRTrackedRemote>())
         {
@@ -161,17 +161,17 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     /// </summary>
     private void SwitchToDev()
     {
-        FirebaseManager.Reload("dev");
+        FirebaseManager.Reload(FirebaseManager.CHANNEL_DEV);
     }
 
     private void SwitchToStaging()
     {
-        FirebaseManager.Reload("draft");
+        FirebaseManager.Reload(FirebaseManager.CHANNEL_STAGING);
     }
 
     private void SwitchToRelease()
     {
-        FirebaseManager.Reload("published");
+        FirebaseManager.Reload(FirebaseManager.CHANNEL_RELEASE);
     }
 
     private void setupTabBar()
@@ -191,7 +191,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         EventTrigger.Entry entry = new EventTrigger.Entry {eventID = EventTriggerType.PointerClick};
         entry.callback.AddListener((eventData) =>
         {
-            AnalyticsHelper.MenuTabClicked("stories");
+            AnalyticsHelper.MenuTabClicked(AnalyticsHelper.TAB_STORIES);
             btnStories.setSelected(true);
             btnLocal.setSelected(false);
             settings.SetActive(false);
@@ -204,7 +204,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         entry = new EventTrigger.Entry {eventID = EventTriggerType.PointerClick};
         entry.callback.AddListener((eventData) =>
         {
-            AnalyticsHelper.MenuTabClicked("downloads");
+            AnalyticsHelper.MenuTabClicked(AnalyticsHelper.TAB_DOWNLOADS);
             btnStories.setSelected(false);
             btnLocal.setSelected(true);
             settings.SetActive(false);
@@ -595,7 +595,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
                 // IMAGE, GALLERY and VIDEO add no panel.
                 string type = node["type"].ToString().Replace("\"", string.Empty);
 
-                if (type == "IMAGE")
+                if (type == Strings.IMAGE)
                 {
                     var i = JsonUtility.FromJson<Image>(www.text);
                     // The stored thumbnail path is relative to the download folder and is made
@@ -605,14 +605,14 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
                     yield return StartCoroutine(addImagePanel(i));
                 }
 
-                if (type == "GALLERY")
+                if (type == Strings.GALLERY)
                 {
                     var g = JsonUtility.FromJson<Gallery>(www.text);
                     g.setThumbnail(di.FullName + Path.DirectorySeparatorChar + g.getThumbnail());
                     yield return StartCoroutine(addGalleryPanel(g));
                 }
 
-                if (type == "VIDEO")
+                if (type == Strings.VIDEO)
                 {
                     var v = JsonUtility.FromJson<Video>(www.text);
                     v.setThumbnail(di.FullName + Path.DirectorySeparatorChar + v.getThumbnail());
@@ -642,19 +642,19 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         foreach (string id in downloadingIds)
         {
             string type = FirebaseManager.instance.getContentType(id);
-            if (type == "IMAGE")
+            if (type == Strings.IMAGE)
             {
                 Image i = FirebaseManager.instance.getImage(id);
                 yield return StartCoroutine(addImagePanel(i));
             }
 
-            if (type == "GALLERY")
+            if (type == Strings.GALLERY)
             {
                 Gallery g = FirebaseManager.instance.getGallery(id);
                 yield return StartCoroutine(addGalleryPanel(g));
             }
 
-            if (type == "VIDEO")
+            if (type == Strings.VIDEO)
             {
                 Video v = FirebaseManager.instance.getVideo(id);
                 yield return StartCoroutine(addVideoPanel(v));
@@ -755,7 +755,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
 
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
         panel.GetComponent<ContentPanelController>().setContentType(
-            v.getPreferredRepresentation().display_format == "linear"
+            v.getPreferredRepresentation().display_format == Strings.LINEAR
                 ? ContentPanelController.ContentType.VIDEO
                 : ContentPanelController.ContentType.VIDEO360);
         details.SetActive(false);
@@ -774,7 +774,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     private IEnumerator delayOpenVideo(Video v)
     {
         yield return new WaitForSeconds(SfxPlayer.getTapLength());
-        AnalyticsHelper.ContentSelected("video", v.id, v.title, string.Empty, "Downloads");
+        AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_VIDEO, v.id, v.title, string.Empty, "Downloads");
         OpenVideo(v, null);
     }
 
@@ -792,7 +792,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
 
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
         panel.GetComponent<ContentPanelController>().setContentType(
-            i.display_format == "linear"
+            i.display_format == Strings.LINEAR
                 ? ContentPanelController.ContentType.IMAGE
                 : ContentPanelController.ContentType.IMAGE360);
         details.SetActive(false);
@@ -807,7 +807,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     private IEnumerator delayOpenImage(Image i)
     {
         yield return new WaitForSeconds(SfxPlayer.getTapLength());
-        AnalyticsHelper.ContentSelected("image", i.id, i.title, string.Empty, "Downloads");
+        AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_IMAGE, i.id, i.title, string.Empty, "Downloads");
         OpenImage(i.id, null);
     }
 
@@ -839,7 +839,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
     private IEnumerator delayOpenGallery(Gallery g)
     {
         yield return new WaitForSeconds(SfxPlayer.getTapLength());
-        AnalyticsHelper.ContentSelected("gallery", g.id, g.title, string.Empty, "Downloads");
+        AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_GALLERY, g.id, g.title, string.Empty, "Downloads");
         OpenPhotoGallery(g.id, null);
     }
 
@@ -889,7 +889,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         DownloadManager.instance.setIds(storyId, v.id);
         Representation r = v.getPreferredRepresentation();
         // The display format is compared case-insensitively here.
-        VideoPlayerController.MODE mode = r.display_format.ToLower() == "linear"
+        VideoPlayerController.MODE mode = r.display_format.ToLower() == Strings.LINEAR
             ? VideoPlayerController.MODE.LINEAR
             : VideoPlayerController.MODE.VR_360;
         VideoSceneController.SetVideoData(storyId, v.id, mode);

@@ -55,15 +55,15 @@ public class PlayNextButton : MonoBehaviour {
 		// Only IMAGE, GALLERY and VIDEO set a title; any other type leaves the label text
 		// unchanged.
 		var type = FirebaseManager.instance.getContentType(next.id);
-		if (type == "IMAGE") {
+		if (type == Strings.IMAGE) {
 			Firebase.Image image = FirebaseManager.instance.getImage(next.id);
 			nextContentTitleText.GetComponent<TextMeshPro>().text = image.title;
 		}
-		if (type == "GALLERY") {
+		if (type == Strings.GALLERY) {
 			Firebase.Gallery gallery = FirebaseManager.instance.getGallery(next.id);
 			nextContentTitleText.GetComponent<TextMeshPro>().text = gallery.title;
 		}
-		if (type == "VIDEO") {
+		if (type == Strings.VIDEO) {
 			Firebase.Video video = FirebaseManager.instance.getVideo(next.id);
 			nextContentTitleText.GetComponent<TextMeshPro>().text = video.title;
 		}
@@ -114,19 +114,19 @@ public class PlayNextButton : MonoBehaviour {
 
 		var type = FirebaseManager.instance.getContentType(next.id);
 		AnalyticsHelper.NextClicked(DownloadManager.instance.getCurrentContentId(), DownloadManager.instance.getCurrentStoryId(), next.id);
-		if (type == "IMAGE") {
+		if (type == Strings.IMAGE) {
 			Firebase.Image image = FirebaseManager.instance.getImage(next.id);
-			AnalyticsHelper.ContentSelected("image", image.id, image.title, DownloadManager.instance.getCurrentStoryId(), string.Empty);
+			AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_IMAGE, image.id, image.title, DownloadManager.instance.getCurrentStoryId(), string.Empty);
 			OpenImage(image.id);
 		}
-		if (type == "GALLERY") {
+		if (type == Strings.GALLERY) {
 			Firebase.Gallery gallery = FirebaseManager.instance.getGallery(next.id);
-			AnalyticsHelper.ContentSelected("gallery", gallery.id, gallery.title, DownloadManager.instance.getCurrentStoryId(), string.Empty);
+			AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_GALLERY, gallery.id, gallery.title, DownloadManager.instance.getCurrentStoryId(), string.Empty);
 			OpenPhotoGallery(gallery.id);
 		}
-		if (type == "VIDEO") {
+		if (type == Strings.VIDEO) {
 			Firebase.Video video = FirebaseManager.instance.getVideo(next.id);
-			AnalyticsHelper.ContentSelected("video", video.id, video.title, DownloadManager.instance.getCurrentStoryId(), string.Empty);
+			AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_VIDEO, video.id, video.title, DownloadManager.instance.getCurrentStoryId(), string.Empty);
 			// Background music stops only when a video opens.
 			SfxPlayer.instance.stopBgm();
 			OpenVideo(video);
@@ -180,7 +180,7 @@ public class PlayNextButton : MonoBehaviour {
 			DownloadManager.instance.setIds(DownloadManager.instance.getCurrentStoryId(), v.id);
 
 			// Any display format other than "linear", compared without case, plays as nonlinear.
-			VideoPlayerController.MODE mode = (preferredRep.display_format.ToLower() == "linear") ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
+			VideoPlayerController.MODE mode = (preferredRep.display_format.ToLower() == Strings.LINEAR) ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
 
 			VideoSceneController.SetVideoData(DownloadManager.instance.getCurrentStoryId(), v.id, mode);
 

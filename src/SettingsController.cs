@@ -139,20 +139,20 @@ public class SettingsController : MonoBehaviour
         btnDraft = tabContainer.Find("DRAFT").GetComponent<TabButton>();
         btnProd = tabContainer.Find("PROD").GetComponent<TabButton>();
 
-        btnDev.setSelected(FirebaseManager.channel == "dev");
-        btnDraft.setSelected(FirebaseManager.channel == "draft");
-        btnProd.setSelected(FirebaseManager.channel == "published");
+        btnDev.setSelected(FirebaseManager.channel == FirebaseManager.CHANNEL_DEV);
+        btnDraft.setSelected(FirebaseManager.channel == FirebaseManager.CHANNEL_STAGING);
+        btnProd.setSelected(FirebaseManager.channel == FirebaseManager.CHANNEL_RELEASE);
 
 
         EventTrigger.Entry entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
         entry.callback.AddListener((eventData) =>
         {
-            AnalyticsHelper.ChannelSelected("dev");
+            AnalyticsHelper.ChannelSelected(AnalyticsHelper.CHANNEL_DEV);
             btnDev.setSelected(true);
             btnDraft.setSelected(false);
             btnProd.setSelected(false);
-            FirebaseManager.Reload("dev");
+            FirebaseManager.Reload(FirebaseManager.CHANNEL_DEV);
         });
         btnDev.GetComponent<EventTrigger>().triggers.Add(entry);
 
@@ -160,11 +160,11 @@ public class SettingsController : MonoBehaviour
         entry.eventID = EventTriggerType.PointerClick;
         entry.callback.AddListener((eventData) =>
         {
-            AnalyticsHelper.ChannelSelected("draft");
+            AnalyticsHelper.ChannelSelected(AnalyticsHelper.CHANNEL_DRAFT);
             btnDev.setSelected(false);
             btnDraft.setSelected(true);
             btnProd.setSelected(false);
-            FirebaseManager.Reload("draft");
+            FirebaseManager.Reload(FirebaseManager.CHANNEL_STAGING);
         });
         btnDraft.GetComponent<EventTrigger>().triggers.Add(entry);
 
@@ -173,11 +173,11 @@ public class SettingsController : MonoBehaviour
         entry.callback.AddListener((eventData) =>
         {
             // The analytics label differs from the channel name passed to Reload.
-            AnalyticsHelper.ChannelSelected("publish");
+            AnalyticsHelper.ChannelSelected(AnalyticsHelper.CHANNEL_PUBLISH);
             btnDev.setSelected(false);
             btnDraft.setSelected(false);
             btnProd.setSelected(true);
-            FirebaseManager.Reload("published");
+            FirebaseManager.Reload(FirebaseManager.CHANNEL_RELEASE);
         });
         btnProd.GetComponent<EventTrigger>().triggers.Add(entry);
 

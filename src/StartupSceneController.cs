@@ -46,7 +46,7 @@ public class StartupSceneController : BaseSceneController
         BaseSceneController.FadeIn();
 
         // Must be first thing since other setups will require these permissions
-        int accepted = PlayerPrefs.GetInt("PP_ACCEPTED", 0);
+        int accepted = PlayerPrefs.GetInt(PrivacyPolicySceneController.PP_ACCEPTED_PREF, 0);
         if (accepted == 0)
         {
             // Hide the spinner so it doesn't appear out of nowhere
@@ -90,13 +90,13 @@ public class StartupSceneController : BaseSceneController
             string id = DeeplinkManager.instance.contentId;
             switch (FirebaseManager.instance.getContentType(id))
             {
-                case "VIDEO":
+                case Strings.VIDEO:
                     StartDeeplinkVideo(id);
                     yield break;
-                case "GALLERY":
+                case Strings.GALLERY:
                     StartDeeplinkGallery(id);
                     yield break;
-                case "IMAGE":
+                case Strings.IMAGE:
                     StartDeeplinkImage(id);
                     yield break;
                 // Unknown content types mark the deep link consumed and fall through to the normal
@@ -131,7 +131,7 @@ public class StartupSceneController : BaseSceneController
         if (Helpers.hasInternet() || DownloadManager.instance.isContentDownloaded(v.id))
         {
             Firebase.Representation rep = v.getPreferredRepresentation();
-            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == "linear" ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
+            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == Strings.LINEAR ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
             VideoSceneController.SetVideoData(null, v.id, PlaybackMode);
             AnalyticsHelper.VideoView(v.id, v.title, rep.display_format);
             UnityEngine.SceneManagement.SceneManager.LoadScene("VideoScene");

@@ -99,15 +99,15 @@ public class StoryPanelController : MonoBehaviour
         // Unlisted content types do nothing.
         switch (FirebaseManager.instance.getContentType(startId))
         {
-            case "VIDEO":
+            case Strings.VIDEO:
                 FindObjectOfType<HomeSceneController>().OpenVideo(FirebaseManager.instance.getVideo(startId), id);
                 break;
 
-            case "GALLERY":
+            case Strings.GALLERY:
                 FindObjectOfType<HomeSceneController>().OpenPhotoGallery(startId, id);
                 break;
 
-            case "IMAGE":
+            case Strings.IMAGE:
                 FindObjectOfType<HomeSceneController>().OpenImage(startId, id);
                 break;
 

@@ -44,7 +44,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         }
 
         panels = new List<GameObject>();
-        AnalyticsHelper.ScreenView("story");
+        AnalyticsHelper.ScreenView(AnalyticsHelper.SCREEN_STORY);
 
         // Delay and cleanup to avoid showing deleted content
         if (Helpers.delayedDeleteContentId != null)
@@ -66,13 +66,13 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         {
             switch(c.type)
             {
-                case "VIDEO":
+                case Strings.VIDEO:
                     yield return StartCoroutine(addVideoPanel(FirebaseManager.instance.getVideo(c.id)));
                     continue;
-                case "GALLERY":
+                case Strings.GALLERY:
                     yield return StartCoroutine(addGalleryPanel(FirebaseManager.instance.getGallery(c.id)));
                     continue;
-                case "IMAGE":
+                case Strings.IMAGE:
                     yield return StartCoroutine(addImagePanel(FirebaseManager.instance.getImage(c.id)));
                     continue;
                 default:
@@ -101,14 +101,14 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         EventTrigger.Entry entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
         // _StoryId is read when clicked, not when the panel is built.
-        entry.callback.AddListener((eventData) => { AnalyticsHelper.ContentSelected("video", v.id, v.title, StorySceneController._StoryId, StoryTitle.GetComponent<TMP_Text>().text); OpenVideo(v); });
+        entry.callback.AddListener((eventData) => { AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_VIDEO, v.id, v.title, StorySceneController._StoryId, StoryTitle.GetComponent<TMP_Text>().text); OpenVideo(v); });
         // The prefab's first child must carry the EventTrigger and MeshRenderer; the thumbnail is
         // drawn on that child.
         panel.transform.GetChild(0).GetComponent<EventTrigger>().triggers.Add(entry);
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
 
         // This comparison is case-sensitive, unlike the lowercased one in OpenVideo.
-        panel.GetComponent<ContentPanelController>().setContentType(v.getPreferredRepresentation().display_format == "linear" ? ContentPanelController.ContentType.VIDEO : ContentPanelController.ContentType.VIDEO360);
+        panel.GetComponent<ContentPanelController>().setContentType(v.getPreferredRepresentation().display_format == Strings.LINEAR ? ContentPanelController.ContentType.VIDEO : ContentPanelController.ContentType.VIDEO360);
         details.SetActive(false);
 
         // Reading renderer.material gives each panel its own material instance, so thumbnails do
@@ -125,7 +125,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
 
         EventTrigger.Entry entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
-        entry.callback.AddListener((eventData) => { AnalyticsHelper.ContentSelected("gallery", g.id, g.title, StorySceneController._StoryId, StoryTitle.GetComponent<TMP_Text>().text); OpenPhotoGallery(g.id); });
+        entry.callback.AddListener((eventData) => { AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_GALLERY, g.id, g.title, StorySceneController._StoryId, StoryTitle.GetComponent<TMP_Text>().text); OpenPhotoGallery(g.id); });
         panel.transform.GetChild(0).GetComponent<EventTrigger>().triggers.Add(entry);
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
 
@@ -144,11 +144,11 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
 
         EventTrigger.Entry entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
-        entry.callback.AddListener((eventData) => { AnalyticsHelper.ContentSelected("image", i.id, i.title, StorySceneController._StoryId, StoryTitle.GetComponent<TMP_Text>().text); OpenImage(i.id); });
+        entry.callback.AddListener((eventData) => { AnalyticsHelper.ContentSelected(AnalyticsHelper.CONTENT_TYPE_IMAGE, i.id, i.title, StorySceneController._StoryId, StoryTitle.GetComponent<TMP_Text>().text); OpenImage(i.id); });
         panel.transform.GetChild(0).GetComponent<EventTrigger>().triggers.Add(entry);
         GameObject details = panel.transform.Find("ContentDetails").gameObject;
 
-        panel.GetComponent<ContentPanelController>().setContentType(i.display_format == "linear" ? ContentPanelController.ContentType.IMAGE : ContentPanelController.ContentType.IMAGE360);
+        panel.GetComponent<ContentPanelController>().setContentType(i.display_format == Strings.LINEAR ? ContentPanelController.ContentType.IMAGE : ContentPanelController.ContentType.IMAGE360);
         details.SetActive(false);
 
         yield return StartCoroutine(ImageManager.instance.loadImage(i.getThumbnail(), new MaterialTarget(panel.transform.GetChild(0).GetComponent<MeshRenderer>().material)));
@@ -221,7 +221,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
         {
             DownloadManager.instance.setIds(StorySceneController._StoryId, v.id);
             Firebase.Representation rep = v.getPreferredRepresentation();
-            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == "linear" ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
+            VideoPlayerController.MODE PlaybackMode = rep.display_format.ToLower() == Strings.LINEAR ? VideoPlayerController.MODE.LINEAR : VideoPlayerController.MODE.VR_360;
             VideoSceneController.SetVideoData(StorySceneController._StoryId, v.id, PlaybackMode);
             AnalyticsHelper.VideoView(v.id, v.title, rep.display_format);
             SetNextContentVisualizer(v.id);
@@ -284,7 +284,7 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
 
     protected override void OnBackPressed()
     {
-        AnalyticsHelper.BackClicked("story");
+        AnalyticsHelper.BackClicked(AnalyticsHelper.SCREEN_STORY);
         BackToHomeScene();
     }
 

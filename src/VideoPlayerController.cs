@@ -498,7 +498,7 @@ public class VideoPlayerController : MonoBehaviour {
         // Any audio format other than stereo, compared case-insensitively, is treated as ambisonic
         // and drives head-angle updates. The flag is static, so each video sets it anew.
         isAmbisonic = false;
-        if (rep.audio_format.ToUpper() != "STEREO")
+        if (rep.audio_format.ToUpper() != Strings.STEREO)
         {
             isAmbisonic = true;
         }

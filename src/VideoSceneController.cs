@@ -19,7 +19,7 @@ public class VideoSceneController : BaseSceneController, BackButton.IOnButtonCli
         // Turns back on the input controller that startup disabled.
         FindObjectOfType<CameraInputSystem>().transform.Find("InputController").gameObject.SetActive(true);
 
-        AnalyticsHelper.ScreenView("video");
+        AnalyticsHelper.ScreenView(AnalyticsHelper.SCREEN_VIDEO);
         // For onBackButtonClick
         GameObject.Find("Back Button").GetComponent<BackButton>().SetOnClickListener(this);
         BaseSceneController.FadeIn();
@@ -93,7 +93,7 @@ public class VideoSceneController : BaseSceneController, BackButton.IOnButtonCli
     protected override void OnBackPressed()
     {
         bool invalid = VideoPlayerController.instance.OnBackPressed();
-        AnalyticsHelper.BackClicked("video");
+        AnalyticsHelper.BackClicked(AnalyticsHelper.SCREEN_VIDEO);
         // A true result from the player keeps the scene open; analytics are logged either way.
         if (!invalid)
         {

@@ -53,15 +53,15 @@ public class FirebaseManager : MonoBehaviour {
 	public string getContentType(string id){
 		Video video = this.getVideo(id);
 		if(video != null){
-			return "VIDEO";
+			return Strings.VIDEO;
 		}
 		Image image = this.getImage(id);
 		if(image != null){
-			return "IMAGE";
+			return Strings.IMAGE;
 		}
 		Gallery gallery = this.getGallery(id);
 		if(gallery != null){
-			return "GALLERY";
+			return Strings.GALLERY;
 		}
 		return null;
 	}
@@ -344,18 +344,18 @@ public class Video{
 				// Ranking is AMBIX (2), then TBE (1), then STEREO (0). A lower tier never replaces
 				// a higher one. Within a tier the later entry wins, except that an AMBIX OPUS
 				// entry ends the search.
-				if(format.StartsWith("AMBIX") && i <= 2){
+				if(format.StartsWith(Strings.AMBIX) && i <= 2){
 					i = 2;
 					preferredRepresentation = rep;
-					if(codec == "OPUS"){
+					if(codec == Strings.OPUS){
 						break;
 					}
 				}else
-				if(format.StartsWith("TBE") && i <= 1){
+				if(format.StartsWith(Strings.TBE) && i <= 1){
 					i = 1;
 					preferredRepresentation = rep;
 				}else
-				if(format == "STEREO" && i <= 0){
+				if(format == Strings.STEREO && i <= 0){
 					i = 0;
 					preferredRepresentation = rep;
 				}
