@@ -25,22 +25,22 @@ public class AutoplayFollowCamera : MonoBehaviour {
             {
                 trigger = panel.AddComponent<EventTrigger>();
             }
-            var pointerDown = new EventTrigger.Entry();
-            pointerDown.eventID = EventTriggerType.PointerEnter;
-            pointerDown.callback.AddListener(eventData =>
+            var pointerEnter = new EventTrigger.Entry();
+            pointerEnter.eventID = EventTriggerType.PointerEnter;
+            pointerEnter.callback.AddListener(eventData =>
             {
                 follow = false;
             });
             // The entries are added even when the trigger already exists, so its earlier entries
             // stay in place.
-            trigger.triggers.Add(pointerDown);
-            var pointerUp = new EventTrigger.Entry();
-            pointerUp.eventID = EventTriggerType.PointerExit;
-            pointerUp.callback.AddListener(eventData =>
+            trigger.triggers.Add(pointerEnter);
+            var pointerExit = new EventTrigger.Entry();
+            pointerExit.eventID = EventTriggerType.PointerExit;
+            pointerExit.callback.AddListener(eventData =>
             {
                 follow = true;
             });
-            trigger.triggers.Add(pointerUp);
+            trigger.triggers.Add(pointerExit);
         }
     }
 	

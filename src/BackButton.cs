@@ -24,29 +24,29 @@ public class BackButton : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        var outline = transform.Find("bg").gameObject;
+        var bgObject = transform.Find("bg").gameObject;
         // Reading .material gives this renderer its own material instance, so colour changes do
         // not affect other buttons.
-        bg = outline.GetComponent<Renderer>().material;
+        bg = bgObject.GetComponent<Renderer>().material;
         bg.SetColor("_Color", Color.black);
-        var trigger = outline.AddComponent<EventTrigger>();
+        var trigger = bgObject.AddComponent<EventTrigger>();
         // Layer 5 is Unity's built-in UI layer.
-        outline.layer = 5;
-        var pointerDown = new EventTrigger.Entry();
-        pointerDown.eventID = EventTriggerType.PointerEnter;
-        pointerDown.callback.AddListener(eventData =>
+        bgObject.layer = 5;
+        var pointerEnter = new EventTrigger.Entry();
+        pointerEnter.eventID = EventTriggerType.PointerEnter;
+        pointerEnter.callback.AddListener(eventData =>
         {
             bg.SetColor("_Color", Colors.secondaryDark);
         });
-        trigger.triggers.Add(pointerDown);
-        var pointerUp = new EventTrigger.Entry();
-        pointerUp.eventID = EventTriggerType.PointerExit;
-        pointerUp.callback.AddListener(eventData =>
+        trigger.triggers.Add(pointerEnter);
+        var pointerExit = new EventTrigger.Entry();
+        pointerExit.eventID = EventTriggerType.PointerExit;
+        pointerExit.callback.AddListener(eventData =>
         {
             bg.SetColor("_Color", Color.black);
 
         });
-        trigger.triggers.Add(pointerUp);
+        trigger.triggers.Add(pointerExit);
 
         var pointerClick = new EventTrigger.Entry();
         pointerClick.eventID = EventTriggerType.PointerClick;
@@ -59,7 +59,7 @@ public class BackButton : MonoBehaviour
         });
         trigger.triggers.Add(pointerClick);
 
-        SfxPlayer.setupSounds(outline);
+        SfxPlayer.setupSounds(bgObject);
     }
 
     /// <summary>

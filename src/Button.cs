@@ -35,27 +35,27 @@ public class Button : MonoBehaviour
         this.text.color = Color.black;
         var trigger = outline.AddComponent<EventTrigger>();
         outline.layer = 5;
-        var pointerDown = new EventTrigger.Entry();
-        pointerDown.eventID = EventTriggerType.PointerEnter;
+        var pointerEnter = new EventTrigger.Entry();
+        pointerEnter.eventID = EventTriggerType.PointerEnter;
         // On hover the colours swap: outline and text turn primary and the background turns dark
         // gray. Exit restores the idle colours.
-        pointerDown.callback.AddListener(eventData =>
+        pointerEnter.callback.AddListener(eventData =>
         {
             this.outline.SetColor("_Color", Colors.primary);
             bg.SetColor("_Color", Colors.secondaryDark);
             text.color = Colors.primary;
         });
-        trigger.triggers.Add(pointerDown);
-        var pointerUp = new EventTrigger.Entry();
-        pointerUp.eventID = EventTriggerType.PointerExit;
-        pointerUp.callback.AddListener(eventData =>
+        trigger.triggers.Add(pointerEnter);
+        var pointerExit = new EventTrigger.Entry();
+        pointerExit.eventID = EventTriggerType.PointerExit;
+        pointerExit.callback.AddListener(eventData =>
         {
             this.outline.SetColor("_Color", Color.black);
             bg.SetColor("_Color", Colors.primary);
             this.text.color = Color.black;
 
         });
-        trigger.triggers.Add(pointerUp);
+        trigger.triggers.Add(pointerExit);
 
         var pointerClick = new EventTrigger.Entry();
         pointerClick.eventID = EventTriggerType.PointerClick;

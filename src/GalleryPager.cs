@@ -47,17 +47,17 @@ public class GalleryPager : MonoBehaviour
 			// Layer 5 is Unity's built-in UI layer.
 			indicator.layer = 5;
 
-			var pointerExitEntry = new EventTrigger.Entry();
+			var pointerEnterEntry = new EventTrigger.Entry();
 			// Hovering darkens any dot. The PointerExit entry below restores the light colour
 			// unless the dot is the selected one.
-			pointerExitEntry.eventID = EventTriggerType.PointerEnter;
-			pointerExitEntry.callback.AddListener( (eventData) => { indicator.GetComponent<Renderer>().material.SetColor("_Color", Colors.secondaryDark); } );
-			et.triggers.Add(pointerExitEntry);
-
-			var pointerEnterEntry = new EventTrigger.Entry();
-			pointerEnterEntry.eventID = EventTriggerType.PointerExit;
-			pointerEnterEntry.callback.AddListener( (eventData) => { if( selectedObject != indicator.transform){indicator.GetComponent<Renderer>().material.SetColor("_Color", Colors.secondaryLight); }} );
+			pointerEnterEntry.eventID = EventTriggerType.PointerEnter;
+			pointerEnterEntry.callback.AddListener( (eventData) => { indicator.GetComponent<Renderer>().material.SetColor("_Color", Colors.secondaryDark); } );
 			et.triggers.Add(pointerEnterEntry);
+
+			var pointerExitEntry = new EventTrigger.Entry();
+			pointerExitEntry.eventID = EventTriggerType.PointerExit;
+			pointerExitEntry.callback.AddListener( (eventData) => { if( selectedObject != indicator.transform){indicator.GetComponent<Renderer>().material.SetColor("_Color", Colors.secondaryLight); }} );
+			et.triggers.Add(pointerExitEntry);
 			
 			// The for loop shares i across iterations, so each click handler needs its own copy.
 			var index = i;

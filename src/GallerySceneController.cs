@@ -108,7 +108,7 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         OVRTouchpad.TouchHandler += OculusTouchpadHandler;
     }
 
-    private void setupClickListeners(GameObject imageMain, GameObject imageLeft, GameObject imageRight, GameObject arrowLeft, GameObject arrowRight)
+    private void setupClickListeners(GameObject imageMain, GameObject imageLeft, GameObject imageRight, GameObject arrowRight, GameObject arrowLeft)
     {
         EventTrigger trigger = imageMain.AddComponent<EventTrigger>();
         // Layer 5 is Unity's built-in UI layer, which makes the panels hit-testable by the pointer
@@ -145,12 +145,12 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         });
         trigger.triggers.Add(entry);
 
-        trigger = arrowLeft.AddComponent<EventTrigger>();
-        arrowLeft.layer = 5;
+        trigger = arrowRight.AddComponent<EventTrigger>();
+        arrowRight.layer = 5;
         entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
-        // The left arrow moves to the next image and the right arrow to the previous one, the
-        // opposite of the side panels.
+        // The right arrow moves to the next image and the left arrow to the previous one, as the
+        // side panels do, but each arrow reports the other's name to analytics.
         entry.callback.AddListener((eventData) =>
         {
             AnalyticsHelper.GalleryNavigation("ARROW_LEFT", _GalleryId == null ? _ImageId : _GalleryId, ContentTitle);
@@ -158,8 +158,8 @@ public class GallerySceneController : BaseSceneController, GalleryPager.IOnIndic
         });
         trigger.triggers.Add(entry);
 
-        trigger = arrowRight.AddComponent<EventTrigger>();
-        arrowRight.layer = 5;
+        trigger = arrowLeft.AddComponent<EventTrigger>();
+        arrowLeft.layer = 5;
         entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
         entry.callback.AddListener((eventData) =>

@@ -328,12 +328,12 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
 
         // Each panel is activated and then held far out of view for one frame, so its first
         // rendered frame after activation is not seen. It is then put back.
-        List<Vector3> temp = new List<Vector3>();
+        List<Vector3> positions = new List<Vector3>();
         for (int i = 0; i < storyPanels.Count; i++)
         {
             Transform panel = storyPanels[i].transform;
             panel.gameObject.SetActive(true);
-            temp.Add(panel.position);
+            positions.Add(panel.position);
             panel.position = new Vector3(0.0f, -1000.0f, -1000.0f);
         }
 
@@ -345,7 +345,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         for (int i = 0; i < storyPanels.Count; i++)
         {
             Transform panel = storyPanels[i].transform;
-            panel.position = temp[i];
+            panel.position = positions[i];
         }
 
         setActiveColliders(pivot);
@@ -552,8 +552,8 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
 
         // The folder beside persistentDataPath is used. Example: "/x/y/files" becomes
         // "/x/y/content".
-        string p = Application.persistentDataPath.Remove(Application.persistentDataPath.LastIndexOf('/')) + "/content";
-        DirectoryInfo dir = new DirectoryInfo(p);
+        string contentPath = Application.persistentDataPath.Remove(Application.persistentDataPath.LastIndexOf('/')) + "/content";
+        DirectoryInfo dir = new DirectoryInfo(contentPath);
         if (!dir.Exists)
         {
             dir.Create();
@@ -561,8 +561,8 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         
         // Each subfolder is one download. A folder lacking either content.json or sentinel is
         // skipped.
-        DirectoryInfo[] databases = dir.GetDirectories();
-        foreach (DirectoryInfo di in databases)
+        DirectoryInfo[] downloads = dir.GetDirectories();
+        foreach (DirectoryInfo di in downloads)
         {
             bool hasSentinel = false;
             string jsonPath = null;

@@ -192,7 +192,7 @@ public class ImageManager : MonoBehaviour
         yield return null;
 
         // Store To TextureCache
-        saveToTexureCache(url, tex);
+        saveToTextureCache(url, tex);
     }
 
     private void loadImageFromTextureCache(string url, IImageTarget target)
@@ -256,7 +256,7 @@ public class ImageManager : MonoBehaviour
     }
 
     // Store Image to Cache & Index
-    void saveToTexureCache(string url, Texture2D texture)
+    void saveToTextureCache(string url, Texture2D texture)
     {
         // Check size
         if (textureIndex.Count > 50)

@@ -41,8 +41,8 @@ public class PlayNextButton : MonoBehaviour {
 		// Wraps around: when the current item is last, the first item of the story is next. If
 		// contentId is not in the story, next stays null and the lookup below fails.
 		for (int i = 0; i < col.content.Count; i++) {
-			Firebase.Content x = col.content[i];
-			if (x.id == contentId) {
+			Firebase.Content content = col.content[i];
+			if (content.id == contentId) {
 				//last one
 				if (i == col.content.Count - 1) {
 					next = col.content[0];

@@ -48,16 +48,16 @@ public class PlayerControls : MonoBehaviour
     public void tapped()
     {
         OVRPointerVisualizer ps = FindObjectOfType<OVRPointerVisualizer>();
-        RaycastHit Out;
+        RaycastHit hit;
         if (ps.activeController != OVRInput.Controller.None)
         {
             LineRenderer lineRend = ps.GetComponent<LineRenderer>();
             Vector3 direction = lineRend.GetPosition(1) - lineRend.GetPosition(0);
-            Physics.Raycast(lineRend.GetPosition(0), direction, out Out);
+            Physics.Raycast(lineRend.GetPosition(0), direction, out hit);
         }
         else
         {
-            Physics.Raycast(Camera.main.transform.position, Camera.main.transform.forward, out Out);
+            Physics.Raycast(Camera.main.transform.position, Camera.main.transform.forward, out hit);
         }
 
 
@@ -67,7 +67,7 @@ public class PlayerControls : MonoBehaviour
         {//frenar el video
             VideoPlayerController.instance.resetFadeTimer(); //resetear el timer
             
-            if(Out.collider == null || Out.collider.gameObject.layer != 5)
+            if(hit.collider == null || hit.collider.gameObject.layer != 5)
             {
                 if (VideoPlayerController.instance.IsPlaying())//pausar - reanudar
                 {
@@ -81,7 +81,7 @@ public class PlayerControls : MonoBehaviour
         }
 
         // Any hit collider, UI or not, ends 360 handling here.
-        if (Out.collider != null) // Cancel out if the raycast hits something (i.e., user is trying to click on a button)
+        if (hit.collider != null) // Cancel out if the raycast hits something (i.e., user is trying to click on a button)
         {
             return;
         }

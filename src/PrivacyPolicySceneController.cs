@@ -21,8 +21,8 @@ public class PrivacyPolicySceneController : BaseSceneController
         base.Start();
 
         // Acceptance is a PlayerPrefs flag; any non-zero value counts as accepted.
-        int x = PlayerPrefs.GetInt(PP_ACCEPTED_PREF, 0);
-        if (x == 0)
+        int accepted = PlayerPrefs.GetInt(PP_ACCEPTED_PREF, 0);
+        if (accepted == 0)
         {
             showMain();
         }

@@ -29,14 +29,14 @@ public class SettingsController : MonoBehaviour
     private void Start()
     {
         var versionCanvasTrans = GameObject.Find("VersionCanvas").transform;
-        GameObject versionCanvas = versionCanvasTrans.Find("Version").gameObject;
+        GameObject versionText = versionCanvasTrans.Find("Version").gameObject;
 
-        versionCanvas.GetComponent<TMP_Text>().SetText("v"+Application.version);
+        versionText.GetComponent<TMP_Text>().SetText("v"+Application.version);
 
         setupWifiCheckbox();
 
         GameObject channelSwitching = GameObject.Find("ChannelSwitching");
-        SetupVersionClicking(versionCanvas, channelSwitching);
+        SetupVersionClicking(versionText, channelSwitching);
 
         // Starts collapsed, matching the closed goals, which default to zero apart from goalY =
         // 0.3. With speed still at 0 the panel stays put until SetActive is first called.

@@ -240,13 +240,13 @@ public class StorySceneController : BaseSceneController, BackButton.IOnButtonCli
     /// an unknown id sets Next -1 and leaves CurrentContentIndex unchanged. An empty collection
     /// changes nothing.
     /// </summary>
-    public void SetNextContentVisualizer(string currenContentId)
+    public void SetNextContentVisualizer(string currentContentId)
     {
         int contentIndex = 0;
         foreach (Firebase.Content c in collection.content)
         {
             
-            if (currenContentId.Equals(c.id) && contentIndex < collection.content.Count - 1)
+            if (currentContentId.Equals(c.id) && contentIndex < collection.content.Count - 1)
             {
                 CurrentContentIndex = contentIndex;
                 NextContentIndex = contentIndex + 1;

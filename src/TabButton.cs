@@ -19,10 +19,10 @@ public class TabButton : MonoBehaviour
         labelText = label.GetComponentInChildren<TMP_Text>();
 
         objSelected = transform.Find("outline").gameObject;
-        GameObject bobj = transform.Find("bg").gameObject;
+        GameObject bgObject = transform.Find("bg").gameObject;
         // Renderer.material gives this renderer its own copy, so hover colours change only this
         // tab.
-        Material bg = bobj.GetComponent<Renderer>().material;
+        Material bg = bgObject.GetComponent<Renderer>().material;
 
         bg.SetColor("_Color", Color.black);
 

@@ -92,10 +92,10 @@ public class VideoSceneController : BaseSceneController, BackButton.IOnButtonCli
 
     protected override void OnBackPressed()
     {
-        bool invalid = VideoPlayerController.instance.OnBackPressed();
+        bool handled = VideoPlayerController.instance.OnBackPressed();
         AnalyticsHelper.BackClicked(AnalyticsHelper.SCREEN_VIDEO);
         // A true result from the player keeps the scene open; analytics are logged either way.
-        if (!invalid)
+        if (!handled)
         {
             BackToStoryScene();
         }

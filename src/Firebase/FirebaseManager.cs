@@ -104,9 +104,9 @@ public class FirebaseManager : MonoBehaviour {
 		var content = new List<Content>();
 
 		var dict = JSON.Parse(json);
-		foreach (JSONNode contentIndex in dict)
+		foreach (JSONNode contentObj in dict)
 		{
-			Content contentItem = JsonUtility.FromJson<Content>(contentIndex.ToString());
+			Content contentItem = JsonUtility.FromJson<Content>(contentObj.ToString());
 			content.Add (contentItem);
 		}
 		// For each order value from 0 to Count-1, the first item with that order is taken. Orders
@@ -337,26 +337,26 @@ public class Video{
 		// The result is cached once found. If nothing matches it stays null and the list is
 		// scanned again on every call.
 		if(preferredRepresentation == null){
-			var i = -1;
+			var rank = -1;
 			foreach(var rep in this.representations){
 				var format = rep.audio_format.ToUpper();
 				var codec = rep.audio_codec.ToUpper();
 				// Ranking is AMBIX (2), then TBE (1), then STEREO (0). A lower tier never replaces
 				// a higher one. Within a tier the later entry wins, except that an AMBIX OPUS
 				// entry ends the search.
-				if(format.StartsWith(Strings.AMBIX) && i <= 2){
-					i = 2;
+				if(format.StartsWith(Strings.AMBIX) && rank <= 2){
+					rank = 2;
 					preferredRepresentation = rep;
 					if(codec == Strings.OPUS){
 						break;
 					}
 				}else
-				if(format.StartsWith(Strings.TBE) && i <= 1){
-					i = 1;
+				if(format.StartsWith(Strings.TBE) && rank <= 1){
+					rank = 1;
 					preferredRepresentation = rep;
 				}else
-				if(format == Strings.STEREO && i <= 0){
-					i = 0;
+				if(format == Strings.STEREO && rank <= 0){
+					rank = 0;
 					preferredRepresentation = rep;
 				}
 			}
