@@ -171,7 +171,6 @@ public class Autoplay : MonoBehaviour, BackButton.IOnButtonClick
     /// </summary>
     public void OnButtonClick()
     {
-        OVRPointerVisualizer o = FindObjectOfType(typeof(OVRPointerVisualizer)) as OVRPointerVisualizer;
         countdownRunning = false;
         hideCountdown();
         PlayerControls.instance.enablePointer(false);

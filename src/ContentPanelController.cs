@@ -94,7 +94,7 @@ public class ContentPanelController : MonoBehaviour
     {
 
         // Eases toward goal, closing 8*deltaTime of the gap per frame, about 13% at 60 fps.
-        offset += ((goal) - offset) * Time.deltaTime * 8f;
+        offset += (goal - offset) * Time.deltaTime * 8f;
 
         //Set the new positions of the panel and content details
         panel.localPosition = new Vector3(0, 0, distance - offset);

@@ -26,7 +26,7 @@ public class GalleryImageTarget : ImageManager.IImageTarget
         if (width > height)
         {
             scaledWidth = MAX_IMAGE_DIMENS;
-            scaledHeight = (MAX_IMAGE_DIMENS * height / width);
+            scaledHeight = MAX_IMAGE_DIMENS * height / width;
         }
         else
         {

@@ -404,7 +404,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         if (scrollMode == ScrollMode.NONE && scrollAmount > 0 && Helpers.viewingTab == "STORIES")
         {
             scrollMode = ScrollMode.LEFT;
-            setFadeState(pivot + (scrollAmount));
+            setFadeState(pivot + scrollAmount);
             LeanTween.rotate(storyPanelParent, (storyPanelParent.transform.eulerAngles - new Vector3(0, scrollAmount * Helpers.angleBetweenPanels, 0)), rotateTime)
                 .setEase(LeanTweenType.easeInOutQuad)
                 .setOnComplete(() =>
@@ -424,7 +424,7 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
         if (scrollMode == ScrollMode.NONE && scrollAmount != 0 && Helpers.viewingTab == "STORIES")
         {
             scrollMode = ScrollMode.RIGHT;
-            setFadeState(pivot - (scrollAmount));
+            setFadeState(pivot - scrollAmount);
             LeanTween.rotate(storyPanelParent, (storyPanelParent.transform.eulerAngles + new Vector3(0, scrollAmount * Helpers.angleBetweenPanels, 0)), rotateTime)
                 .setEase(LeanTweenType.easeInOutQuad)
                 .setOnComplete(() =>
@@ -601,7 +601,6 @@ public class HomeSceneController : BaseSceneController, BackButton.IOnButtonClic
                     // The stored thumbnail path is relative to the download folder and is made
                     // absolute here.
                     i.setThumbnail(di.FullName + Path.DirectorySeparatorChar + i.getThumbnail());
-                    bool exists = File.Exists(i.getThumbnail());
                     yield return StartCoroutine(addImagePanel(i));
                 }
 

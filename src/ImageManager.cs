@@ -239,9 +239,6 @@ public class ImageManager : MonoBehaviour
 
     public IEnumerator loadImages(HashSet<string> imageUrls)
     {
-        IList<int> unprocessedUrls = new List<int>();
-        int index = 0;
-
         // Check Texture Cache
         foreach (string url in imageUrls)
         {
@@ -249,7 +246,6 @@ public class ImageManager : MonoBehaviour
             {
                 yield return loadImageFromDiskOrWeb(url, null);
             }
-            index++;
         }
 
         yield return null;

@@ -111,8 +111,6 @@ public class SfxPlayer : MonoBehaviour {
         }
 
         EventTrigger.Entry entry = new EventTrigger.Entry();
-
-        entry = new EventTrigger.Entry();
         entry.eventID = ett;
         entry.callback.AddListener((eventData) => { SfxPlayer.instance.playAtPoint(clip, source); });
 

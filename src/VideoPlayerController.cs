@@ -469,7 +469,7 @@ public class VideoPlayerController : MonoBehaviour {
     {
         string path = string.Empty;
 
-        Representation rep = (video.getPreferredRepresentation());
+        Representation rep = video.getPreferredRepresentation();
 
         if (isLocal) {
             string contentDir = Application.persistentDataPath.Remove(Application.persistentDataPath.LastIndexOf('/')); 
@@ -494,7 +494,7 @@ public class VideoPlayerController : MonoBehaviour {
     {
         nativePlayer = new AndroidJavaObject("com.twobigears.exoexample.NativePlayer", GetActivity());
 
-        Representation rep = (v.getPreferredRepresentation());
+        Representation rep = v.getPreferredRepresentation();
         // Any audio format other than stereo, compared case-insensitively, is treated as ambisonic
         // and drives head-angle updates. The flag is static, so each video sets it anew.
         isAmbisonic = false;
@@ -662,7 +662,7 @@ public class VideoPlayerController : MonoBehaviour {
         float scale = mPlayerControls.ProgressBar.transform.localScale.x;
 
         // Maps local x to 0..1, e.g. x = 0 gives 0.5, so a 120000 ms video seeks to 60000 ms.
-        float scrubPercent = ((pos.x)+220.485f)/440.97f;
+        float scrubPercent = (pos.x+220.485f)/440.97f;
 
         // Positions are in ms; analytics receives seconds.
         AnalyticsHelper.VideoSeek(getPosition()*0.001f, ((scrubPercent*getDuration())*0.001f), _VideoId);
