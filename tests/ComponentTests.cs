@@ -6,7 +6,7 @@ using static Tests.PlayerRun;
 
 namespace Tests
 {
-    /// <summary>J21: the scene components that run in every scene.</summary>
+    /// <summary>The scene components that run in every scene.</summary>
     public class ComponentTests
     {
 

@@ -8,7 +8,7 @@ using static Tests.PlayerRun;
 
 namespace Tests
 {
-    /// <summary>J17, J19, J20, J22: deep links, analytics, sounds and music, the back button.</summary>
+    /// <summary>Deep links, analytics, sounds and music, the back button.</summary>
     public class CrossSceneTests
     {
 

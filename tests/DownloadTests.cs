@@ -9,7 +9,7 @@ using static Tests.PlayerRun;
 
 namespace Tests
 {
-    /// <summary>J13, J14: downloads from the content scenes and the Downloads tab.</summary>
+    /// <summary>Downloads from the content scenes and the Downloads tab.</summary>
     public class DownloadTests
     {
         const string ExploreHarbour = "click " + Harbour + "Explore;wait 4";

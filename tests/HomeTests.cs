@@ -7,7 +7,7 @@ using static Tests.PlayerRun;
 
 namespace Tests
 {
-    /// <summary>J5, J15, J16: the home screen's carousel, settings and keyboard shortcuts.</summary>
+    /// <summary>The home screen's carousel, settings and keyboard shortcuts.</summary>
     public class HomeTests
     {
 

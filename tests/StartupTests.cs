@@ -6,7 +6,7 @@ using static Tests.PlayerRun;
 
 namespace Tests
 {
-    /// <summary>J1-J4: the start-up flow through the player's scenes.</summary>
+    /// <summary>The start-up flow through the player's scenes.</summary>
     public class StartupTests
     {
         [Fact]

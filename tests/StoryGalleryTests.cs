@@ -8,7 +8,7 @@ using static Tests.PlayerRun;
 
 namespace Tests
 {
-    /// <summary>J6-J9, J18: story screens, the gallery, single images and the image caches.</summary>
+    /// <summary>Story screens, the gallery, single images and the image caches.</summary>
     public class StoryGalleryTests
     {
 

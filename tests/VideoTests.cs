@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    /// <summary>J10-J12 and J16's P key: the video player, autoplay and play next.</summary>
+    /// <summary>The video player, autoplay, play next and the P key.</summary>
     public class VideoTests
     {
         const string Controls = "VideoPlayerController/PlayerControls/ControlsCanvas/";
